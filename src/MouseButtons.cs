@@ -1,0 +1,14 @@
+namespace BalloonCars
+{
+    /// <summary>
+    /// Mouse buttons that input code can test.
+    /// </summary>
+    public enum MouseButtons
+    {
+        LeftButton,
+        MiddleButton,
+        RightButton,
+        XButton1,
+        XButton2
+    }
+}
