@@ -208,7 +208,7 @@ namespace BalloonCars
 
             // Only the clip that matches the current state advances. The other one stays paused
             // where it was.
-            if (currentAnimationState == AnimationState.Normal)
+            if (currentAnimationState == AnimationState.Ingame)
             {
                 customAnimation.Update(gameTime.ElapsedGameTime, true);
             }
@@ -295,7 +295,7 @@ namespace BalloonCars
             renderer.Projection = proj;
             renderer.View = view;
 
-            if (currentAnimationState == AnimationState.Normal)
+            if (currentAnimationState == AnimationState.Ingame)
             {
                 // The body follows the custom clip, while the facial expression still comes from
                 // the preset animation.

@@ -1,0 +1,79 @@
+using System;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+using Xunit;
+
+// The game and the stand-ins keep static state (instances, pads, profiles, sessions): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BalloonCars.Tests
+{
+    /// <summary>
+    /// Drives the real BalloonCars frame by frame, with pads, profiles and sessions set through the
+    /// stand-ins.
+    /// </summary>
+    static class Driver
+    {
+        /// <summary>A fresh console (no pads, nobody signed in, trial, no sessions) and a new game on it.</summary>
+        public static BalloonCars NewGame()
+        {
+            GamerServicesComponent.Reset();
+            NetworkSession.ResetLive();
+            for (PlayerIndex pad = PlayerIndex.One; pad <= PlayerIndex.Four; pad++)
+                GamePad.SetState(pad, new GamePadState());
+            return new BalloonCars();
+        }
+
+        /// <summary>A new game ticked through its splash to the main menu, where pad One pressed Start.</summary>
+        public static BalloonCars AtMenu()
+        {
+            BalloonCars game = NewGame();
+            Hold(PlayerIndex.One);
+            game.TickUntil(() => game.State() == EGameState.MENU);
+            game.Press(PlayerIndex.One, Buttons.Start);
+            return game;
+        }
+
+        public static void Tick(this Game game, int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+                game.Tick();
+        }
+
+        /// <summary>Ticks until the condition holds, and then until any transition has faded in.</summary>
+        public static void TickUntil(this BalloonCars game, Func<bool> condition, int maxFrames = 3000)
+        {
+            for (int i = 0; !condition() || Field<bool>(game, "isChangingState"); i++)
+            {
+                Assert.True(i < maxFrames, "The game did not get there in " + maxFrames + " frames.");
+                game.Tick();
+            }
+        }
+
+        /// <summary>The pad is connected and holds these buttons (none: just connected).</summary>
+        public static void Hold(PlayerIndex pad, Buttons buttons = Buttons.None, float leftStickX = 0, float rightTrigger = 0, float leftTrigger = 0)
+        {
+            GamePad.SetState(pad, new GamePadState(new GamePadThumbSticks(new Vector2(leftStickX, 0), Vector2.Zero), new GamePadTriggers(leftTrigger, rightTrigger), buttons));
+        }
+
+        /// <summary>One frame with the buttons held, then one with them released.</summary>
+        public static void Press(this Game game, PlayerIndex pad, Buttons buttons)
+        {
+            Hold(pad, buttons);
+            game.Tick();
+            Hold(pad);
+            game.Tick();
+        }
+
+        public static EGameState State(this BalloonCars game) { return Field<EGameState>(game, "gameState"); }
+
+        /// <summary>A private field of the game's own objects, read as the game holds it.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+    }
+}
