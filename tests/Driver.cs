@@ -37,6 +37,29 @@ namespace BalloonCars.Tests
             return game;
         }
 
+        /// <summary>The pad is connected and a profile signs in on it, as through the Guide's sign-in.</summary>
+        public static void SignIn(this BalloonCars game, PlayerIndex pad)
+        {
+            Hold(pad);
+            Guide.ShowSignIn(1, false);
+            game.Tick();
+        }
+
+        /// <summary>
+        /// A local match from the menu: pad One signs in, takes Local Game, and readies up alone;
+        /// AI fills the other seats. The match is in its round intro, where nothing moves yet.
+        /// </summary>
+        public static BalloonCars InLocalMatch()
+        {
+            BalloonCars game = AtMenu();
+            game.SignIn(PlayerIndex.One);
+            game.Press(PlayerIndex.One, Buttons.A);
+            game.TickUntil(() => game.State() == EGameState.LOBBY);
+            game.Press(PlayerIndex.One, Buttons.X);
+            game.TickUntil(() => game.State() == EGameState.GAME);
+            return game;
+        }
+
         public static void Tick(this Game game, int frames = 1)
         {
             for (int i = 0; i < frames; i++)
