@@ -1,0 +1,139 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Net;
+using Xunit;
+
+namespace BalloonCars.Tests
+{
+    /// <summary>The Xbox LIVE jobs, with the game set as bought (online play is behind the trial check).</summary>
+    public class OnlineTests
+    {
+        /// <summary>Bought, pad One signed in, and the menu's Xbox LIVE entry open.</summary>
+        static BalloonCars AtLiveMenu()
+        {
+            BalloonCars game = Driver.AtMenu();
+            Guide.SetBought();
+            game.SignIn(PlayerIndex.One);
+            game.Press(PlayerIndex.One, Buttons.DPadDown);
+            game.Press(PlayerIndex.One, Buttons.A);
+            return game;
+        }
+
+        /// <summary>Host Game; pad Two signs in and joins; both ready up, and the match begins.</summary>
+        static BalloonCars InHostedMatch()
+        {
+            BalloonCars game = AtLiveMenu();
+            game.Press(PlayerIndex.One, Buttons.A);
+            game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+            Assert.True(NetworkManager.instance.networkSession.IsHost);
+
+            Driver.Hold(PlayerIndex.Two);
+            game.Press(PlayerIndex.Two, Buttons.A);
+            Assert.Equal(2, NetworkManager.instance.networkSession.LocalGamers.Count);
+
+            game.Press(PlayerIndex.One, Buttons.X);
+            game.Press(PlayerIndex.Two, Buttons.X);
+            game.TickUntil(() => game.State() == EGameState.ONLINEGAME);
+            return game;
+        }
+
+        [Fact]
+        public void HostGameRunsAMatchOfTwoLocalProfilesAndEndsBackInTheOnlineLobby()
+        {
+            using (BalloonCars game = InHostedMatch())
+            {
+                NetworkSession session = NetworkManager.instance.networkSession;
+                Assert.Equal(NetworkSessionState.Playing, session.SessionState);
+                OnlinePlayer first = (OnlinePlayer)session.AllGamers[0].Tag;
+                OnlinePlayer second = (OnlinePlayer)session.AllGamers[1].Tag;
+
+                game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
+                Vector3 start = first.vehicle.position;
+                Driver.Hold(PlayerIndex.One, rightTrigger: 1);
+                game.Tick(10);
+                Driver.Hold(PlayerIndex.One);
+                Assert.True(Vector3.Distance(start, first.vehicle.position) > 5);
+
+                // Three cans lost, half a second apart (the immunity after each), put the second kart out.
+                for (int can = 0; can < 3; can++)
+                {
+                    second.HitGasCan();
+                    game.Tick(40);
+                }
+                Assert.True(second.vehicle.dead);
+
+                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+                Assert.Equal(NetworkSessionState.Lobby, session.SessionState);
+                Assert.Same(session, NetworkManager.instance.networkSession);
+            }
+        }
+
+        [Fact]
+        public void FindGameListsOtherConsolesSessionsRefusesAFullOneAndJoinsAnOpenOne()
+        {
+            using (BalloonCars game = AtLiveMenu())
+            {
+                RemoteConsole filling = RemoteConsole.HostSession(2, "Filling Host");
+                RemoteConsole.HostSession(4, "Open Host");
+                FindGames findGames = Driver.Field<FindGames>(game, "findGames");
+                game.Press(PlayerIndex.One, Buttons.DPadDown);
+                game.Press(PlayerIndex.One, Buttons.A);
+                game.TickUntil(() => game.State() == EGameState.FINDGAMES);
+                Assert.Equal("Filling Host", findGames.GetSelectedSession().HostGamertag);
+
+                filling.AddGamer("Late Joiner");
+                game.Press(PlayerIndex.One, Buttons.A);
+                game.Tick();
+                Assert.Equal(EGameState.FINDGAMES, game.State());
+                Assert.Equal("Game not joinable.", Driver.Field<string>(findGames, "currentMessage"));
+                Assert.Equal("Open Host", findGames.GetSelectedSession().HostGamertag);
+
+                game.Press(PlayerIndex.One, Buttons.B);
+                game.TickUntil(() => game.State() == EGameState.MENU);
+
+                game.Press(PlayerIndex.One, Buttons.A);
+                game.TickUntil(() => game.State() == EGameState.FINDGAMES);
+                game.Press(PlayerIndex.One, Buttons.A);
+                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+                Assert.False(NetworkManager.instance.networkSession.IsHost);
+                Assert.Equal(new[] { "Open Host", "Player1" }, NetworkManager.instance.networkSession.AllGamers.Select(g => g.Gamertag));
+            }
+        }
+
+        [Fact]
+        public void AnAcceptedInviteJoinsTheInvitingSessionInTheOnlineLobby()
+        {
+            using (BalloonCars game = Driver.AtMenu())
+            {
+                Guide.SetBought();
+                game.SignIn(PlayerIndex.One);
+
+                RemoteConsole.HostSession(4, "Inviter").Invite(Gamer.SignedInGamers[PlayerIndex.One]);
+                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+
+                Assert.Equal(new[] { "Inviter", "Player1" }, NetworkManager.instance.networkSession.AllGamers.Select(g => g.Gamertag));
+            }
+        }
+
+        [Fact]
+        public void StartPausesAnOnlineMatchWhichRunsOnUntilQuitLeavesIt()
+        {
+            using (BalloonCars game = InHostedMatch())
+            {
+                game.Press(PlayerIndex.One, Buttons.Start);
+                Assert.True(Driver.Field<bool>(game, "manPause"));
+
+                float introTime = Driver.Field<float>(Camera.instance, "timer");
+                game.Tick(10);
+                Assert.True(Driver.Field<float>(Camera.instance, "timer") > introTime);
+
+                game.Press(PlayerIndex.One, Buttons.DPadDown);
+                game.Press(PlayerIndex.One, Buttons.A);
+                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+                Assert.Equal(NetworkSessionState.Lobby, NetworkManager.instance.networkSession.SessionState);
+            }
+        }
+    }
+}
