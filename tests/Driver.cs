@@ -45,19 +45,43 @@ namespace BalloonCars.Tests
             game.Tick();
         }
 
-        /// <summary>
-        /// A local match from the menu: pad One signs in, takes Local Game, and readies up alone;
-        /// AI fills the other seats. The match is in its round intro, where nothing moves yet.
-        /// </summary>
-        public static BalloonCars InLocalMatch()
+        /// <summary>The local lobby from the menu, with pad One signed in and joined.</summary>
+        public static BalloonCars InLobby()
         {
             BalloonCars game = AtMenu();
             game.SignIn(PlayerIndex.One);
             game.Press(PlayerIndex.One, Buttons.A);
             game.TickUntil(() => game.State() == EGameState.LOBBY);
+            return game;
+        }
+
+        /// <summary>
+        /// A local match from the lobby: pad One readies up alone and AI fills the other seats.
+        /// The match is in its round intro, where nothing moves yet.
+        /// </summary>
+        public static BalloonCars InLocalMatch()
+        {
+            BalloonCars game = InLobby();
             game.Press(PlayerIndex.One, Buttons.X);
             game.TickUntil(() => game.State() == EGameState.GAME);
             return game;
+        }
+
+        /// <summary>
+        /// Puts the karts out as the game does once play runs: each loses its three cans, half a
+        /// second apart (the immunity after a lost can). A kart has always bumped something before
+        /// it is hit, and the last can's explosion stops that bump's sound, so each bumps first.
+        /// </summary>
+        public static void KnockOut(this BalloonCars game, params Player[] players)
+        {
+            foreach (Player player in players)
+                player.vehicle.DoBump();
+            for (int can = 0; can < 3; can++)
+            {
+                foreach (Player player in players)
+                    player.HitGasCan();
+                game.Tick(40);
+            }
         }
 
         public static void Tick(this Game game, int frames = 1)
@@ -82,13 +106,16 @@ namespace BalloonCars.Tests
             GamePad.SetState(pad, new GamePadState(new GamePadThumbSticks(new Vector2(leftStickX, 0), Vector2.Zero), new GamePadTriggers(leftTrigger, rightTrigger), buttons));
         }
 
-        /// <summary>One frame with the buttons held, then one with them released.</summary>
+        /// <summary>
+        /// One frame with the buttons held, then two with them released: InputState updates after
+        /// the screens, so they see a press one frame late, and a choice is acted on the frame after.
+        /// </summary>
         public static void Press(this Game game, PlayerIndex pad, Buttons buttons)
         {
             Hold(pad, buttons);
             game.Tick();
             Hold(pad);
-            game.Tick();
+            game.Tick(2);
         }
 
         public static EGameState State(this BalloonCars game) { return Field<EGameState>(game, "gameState"); }
