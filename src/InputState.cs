@@ -154,7 +154,7 @@ namespace BalloonCars
                 {
                     GamePad.SetVibration(PlayerIndex.Two, leftMotor2, rightMotor2);
                 }
-                else if (NetworkManager.instance.PlayerExistsInSession(PlayerIndex.One))
+                else if (NetworkManager.instance.PlayerExistsInSession(PlayerIndex.Two))
                 {
                     GamePad.SetVibration(PlayerIndex.Two, leftMotor2, rightMotor2);
                 }
@@ -162,7 +162,7 @@ namespace BalloonCars
                 {
                     GamePad.SetVibration(PlayerIndex.Three, leftMotor3, rightMotor3);
                 }
-                else if (NetworkManager.instance.PlayerExistsInSession(PlayerIndex.One))
+                else if (NetworkManager.instance.PlayerExistsInSession(PlayerIndex.Three))
                 {
                     GamePad.SetVibration(PlayerIndex.Three, leftMotor3, rightMotor3);
                 }
@@ -170,7 +170,7 @@ namespace BalloonCars
                 {
                     GamePad.SetVibration(PlayerIndex.Four, leftMotor4, rightMotor4);
                 }
-                else if (NetworkManager.instance.PlayerExistsInSession(PlayerIndex.One))
+                else if (NetworkManager.instance.PlayerExistsInSession(PlayerIndex.Four))
                 {
                     GamePad.SetVibration(PlayerIndex.Four, leftMotor4, rightMotor4);
                 }

@@ -23,7 +23,10 @@ namespace BalloonCars.Tests
             GamerServicesComponent.Reset();
             NetworkSession.ResetLive();
             for (PlayerIndex pad = PlayerIndex.One; pad <= PlayerIndex.Four; pad++)
+            {
                 GamePad.SetState(pad, new GamePadState());
+                GamePad.SetVibration(pad, 0, 0);
+            }
             return new BalloonCars();
         }
 
