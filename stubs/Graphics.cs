@@ -190,17 +190,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class EffectParameter
     {
-        object value;
-
         internal EffectParameter() { }
 
-        public void SetValue(Matrix value) { this.value = value; }
-        public void SetValue(Texture value) { this.value = value; }
-        public void SetValue(Vector3 value) { this.value = value; }
-
-        public Matrix GetValueMatrix() { return (Matrix)value; }
-        public Vector3 GetValueVector3() { return (Vector3)value; }
-        public Texture2D GetValueTexture2D() { return (Texture2D)value; }
+        public void SetValue(Matrix value) { }
+        public void SetValue(Texture value) { }
+        public void SetValue(Vector3 value) { }
     }
 
     public class EffectParameterCollection
@@ -312,10 +306,10 @@ namespace Microsoft.Xna.Framework.Graphics
             Transform = transform;
         }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
         public int Index { get; private set; }
         /// <summary>Null for the root.</summary>
-        public ModelBone Parent { get; private set; }
+        internal ModelBone Parent { get; private set; }
         /// <summary>Relative to the parent bone.</summary>
         public Matrix Transform { get; set; }
     }

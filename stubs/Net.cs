@@ -74,9 +74,6 @@ namespace Microsoft.Xna.Framework.Net
 
         public PacketWriter() { writer = new BinaryWriter(stream); }
 
-        /// <summary>Bytes written since the last send.</summary>
-        public int Length { get { return (int)stream.Length; } }
-
         public void Write(bool value) { writer.Write(value); }
         public void Write(int value) { writer.Write(value); }
         public void Write(float value) { writer.Write(value); }
@@ -582,9 +579,6 @@ namespace Microsoft.Xna.Framework.Net
 
         /// <summary>For tests: this console's gamers.</summary>
         public GamerCollection<NetworkGamer> Gamers { get { return new GamerCollection<NetworkGamer>(gamers); } }
-
-        /// <summary>For tests: true once the session's host has ended it.</summary>
-        public bool IsSessionEnded { get { return live.ended; } }
 
         /// <summary>For tests: one more gamer on this console joins the session.</summary>
         public NetworkGamer AddGamer(string gamertag)

@@ -125,5 +125,41 @@ namespace BalloonCars.Tests
                 Assert.Equal(2, remote.noOfGasCans);
             }
         }
+
+        [Fact]
+        public void AProfileWithoutOnlinePrivilegesGetsAMessageInsteadOfASession()
+        {
+            using (BalloonCars game = Driver.AtMenu())
+            {
+                Guide.SetBought();
+                game.SignIn(PlayerIndex.One);
+                Gamer.SignedInGamers[PlayerIndex.One].SetPrivileges(false, true);
+                game.Press(PlayerIndex.One, Buttons.DPadDown);
+                game.Press(PlayerIndex.One, Buttons.A);
+                game.Press(PlayerIndex.One, Buttons.A);
+
+                Assert.True(Guide.IsVisible);
+                Assert.Null(NetworkManager.instance.networkSession);
+                game.Tick(60);
+                Assert.Equal(EGameState.MENU, game.State());
+            }
+        }
+
+        [Fact]
+        public void WhenTheHostLeavesTheSessionEndsAndTheGameGoesBackToTheMenu()
+        {
+            using (BalloonCars game = Driver.AtMenu())
+            {
+                Guide.SetBought();
+                game.SignIn(PlayerIndex.One);
+                RemoteConsole host = RemoteConsole.HostSession(4, "Host");
+                host.Invite(Gamer.SignedInGamers[PlayerIndex.One]);
+                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+
+                host.Leave();
+                game.TickUntil(() => game.State() == EGameState.MENU);
+                Assert.Null(NetworkManager.instance.networkSession);
+            }
+        }
     }
 }
