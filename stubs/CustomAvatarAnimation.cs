@@ -4,13 +4,14 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 
 namespace CustomAvatarAnimation
 {
     /// <summary>From this Time on, the bone with index Bone has the Transform.</summary>
     public class Keyframe
     {
-        public Keyframe(int bone, TimeSpan time, Matrix transform)
+        internal Keyframe(int bone, TimeSpan time, Matrix transform)
         {
             Bone = bone;
             Time = time;
@@ -39,11 +40,9 @@ namespace CustomAvatarAnimation
 
     public class CustomAvatarAnimationPlayer
     {
-        internal const int BoneCount = 71;
-
         readonly TimeSpan length;
         readonly List<Keyframe> keyframes;
-        readonly Matrix[] boneTransforms = new Matrix[BoneCount];
+        readonly Matrix[] boneTransforms = new Matrix[AvatarRenderer.BoneCount];
         TimeSpan currentPosition;
 
         public CustomAvatarAnimationPlayer(string name, TimeSpan length, List<Keyframe> keyframes)
@@ -63,7 +62,7 @@ namespace CustomAvatarAnimation
             set
             {
                 currentPosition = value;
-                for (int i = 0; i < BoneCount; i++)
+                for (int i = 0; i < AvatarRenderer.BoneCount; i++)
                     boneTransforms[i] = Matrix.Identity;
                 foreach (Keyframe keyframe in keyframes)
                 {
