@@ -38,7 +38,7 @@ namespace Microsoft.Xna.Framework.Input
 
         public GamePadButtons(Buttons buttons) { this.buttons = buttons; }
 
-        ButtonState Get(Buttons button) { return (buttons & button) != 0 ? ButtonState.Pressed : ButtonState.Released; }
+        internal ButtonState Get(Buttons button) { return (buttons & button) != 0 ? ButtonState.Pressed : ButtonState.Released; }
 
         public ButtonState A { get { return Get(Buttons.A); } }
         public ButtonState B { get { return Get(Buttons.B); } }
@@ -101,12 +101,10 @@ namespace Microsoft.Xna.Framework.Input
             ThumbSticks = thumbSticks;
             Triggers = triggers;
             Buttons = new GamePadButtons(buttons);
-            DPad = new GamePadDPad(Pressed(buttons, Input.Buttons.DPadUp), Pressed(buttons, Input.Buttons.DPadDown),
-                Pressed(buttons, Input.Buttons.DPadLeft), Pressed(buttons, Input.Buttons.DPadRight));
+            DPad = new GamePadDPad(Buttons.Get(Input.Buttons.DPadUp), Buttons.Get(Input.Buttons.DPadDown),
+                Buttons.Get(Input.Buttons.DPadLeft), Buttons.Get(Input.Buttons.DPadRight));
             IsConnected = true;
         }
-
-        static ButtonState Pressed(Buttons buttons, Buttons button) { return (buttons & button) != 0 ? ButtonState.Pressed : ButtonState.Released; }
 
         public GamePadButtons Buttons { get; private set; }
         public GamePadDPad DPad { get; private set; }

@@ -48,6 +48,26 @@ namespace BalloonCars.Tests
             game.Tick();
         }
 
+        /// <summary>Bought, pad One signed in, and the menu's Xbox LIVE entry open (online play is behind the trial check).</summary>
+        public static BalloonCars AtLiveMenu()
+        {
+            BalloonCars game = AtMenu();
+            Guide.SetBought();
+            game.SignIn(PlayerIndex.One);
+            game.Press(PlayerIndex.One, Buttons.DPadDown);
+            game.Press(PlayerIndex.One, Buttons.A);
+            return game;
+        }
+
+        /// <summary>Host Game from the Xbox LIVE entry: the online lobby, as host with pad One.</summary>
+        public static BalloonCars HostingOnline()
+        {
+            BalloonCars game = AtLiveMenu();
+            game.Press(PlayerIndex.One, Buttons.A);
+            game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+            return game;
+        }
+
         /// <summary>The local lobby from the menu, with pad One signed in and joined.</summary>
         public static BalloonCars InLobby()
         {

@@ -101,7 +101,7 @@ namespace BalloonCars.Tests
         }
 
         [Fact]
-        public void QuitGameEndsTheProgram()
+        public async Task QuitGameEndsTheProgram()
         {
             using (BalloonCars game = Driver.AtMenu())
             {
@@ -110,7 +110,8 @@ namespace BalloonCars.Tests
                 game.Tick();
                 Driver.Hold(PlayerIndex.One);
 
-                Assert.True(Task.Run(game.Run).Wait(5000), "Run did not return.");
+                Task run = Task.Run(game.Run);
+                Assert.Same(run, await Task.WhenAny(run, Task.Delay(5000)));
                 Assert.True(game.quitGame);
             }
         }

@@ -17,13 +17,7 @@ namespace BalloonCars.Tests
         /// <summary>Pad One hosts from the menu and a gamer of another console joins.</summary>
         static BalloonCars Hosting(out RemoteConsole visitor)
         {
-            BalloonCars game = Driver.AtMenu();
-            Guide.SetBought();
-            game.SignIn(PlayerIndex.One);
-            game.Press(PlayerIndex.One, Buttons.DPadDown);
-            game.Press(PlayerIndex.One, Buttons.A);
-            game.Press(PlayerIndex.One, Buttons.A);
-            game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+            BalloonCars game = Driver.HostingOnline();
             visitor = RemoteConsole.JoinSession(NetworkManager.instance.networkSession, "Visitor");
             game.Tick();
             return game;
@@ -129,13 +123,9 @@ namespace BalloonCars.Tests
         [Fact]
         public void AProfileWithoutOnlinePrivilegesGetsAMessageInsteadOfASession()
         {
-            using (BalloonCars game = Driver.AtMenu())
+            using (BalloonCars game = Driver.AtLiveMenu())
             {
-                Guide.SetBought();
-                game.SignIn(PlayerIndex.One);
                 Gamer.SignedInGamers[PlayerIndex.One].SetPrivileges(false, true);
-                game.Press(PlayerIndex.One, Buttons.DPadDown);
-                game.Press(PlayerIndex.One, Buttons.A);
                 game.Press(PlayerIndex.One, Buttons.A);
 
                 Assert.True(Guide.IsVisible);

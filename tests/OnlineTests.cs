@@ -10,23 +10,10 @@ namespace BalloonCars.Tests
     /// <summary>The Xbox LIVE jobs, with the game set as bought (online play is behind the trial check).</summary>
     public class OnlineTests
     {
-        /// <summary>Bought, pad One signed in, and the menu's Xbox LIVE entry open.</summary>
-        static BalloonCars AtLiveMenu()
-        {
-            BalloonCars game = Driver.AtMenu();
-            Guide.SetBought();
-            game.SignIn(PlayerIndex.One);
-            game.Press(PlayerIndex.One, Buttons.DPadDown);
-            game.Press(PlayerIndex.One, Buttons.A);
-            return game;
-        }
-
         /// <summary>Host Game; pad Two signs in and joins; both ready up, and the match begins.</summary>
         static BalloonCars InHostedMatch()
         {
-            BalloonCars game = AtLiveMenu();
-            game.Press(PlayerIndex.One, Buttons.A);
-            game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+            BalloonCars game = Driver.HostingOnline();
             Assert.True(NetworkManager.instance.networkSession.IsHost);
 
             Driver.Hold(PlayerIndex.Two);
@@ -73,7 +60,7 @@ namespace BalloonCars.Tests
         [Fact]
         public void FindGameListsOtherConsolesSessionsRefusesAFullOneAndJoinsAnOpenOne()
         {
-            using (BalloonCars game = AtLiveMenu())
+            using (BalloonCars game = Driver.AtLiveMenu())
             {
                 RemoteConsole filling = RemoteConsole.HostSession(2, "Filling Host");
                 RemoteConsole.HostSession(4, "Open Host");
