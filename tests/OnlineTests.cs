@@ -26,6 +26,17 @@ namespace BalloonCars.Tests
             return game;
         }
 
+        /// <summary>Once the round starts, the kart of pad One's player moves on its right trigger.</summary>
+        static void DrivesOnceTheRoundStarts(BalloonCars game, OnlinePlayer player)
+        {
+            game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
+            Vector3 start = player.vehicle.position;
+            Driver.Hold(PlayerIndex.One, rightTrigger: 1);
+            game.Tick(10);
+            Driver.Hold(PlayerIndex.One);
+            Assert.True(Vector3.Distance(start, player.vehicle.position) > 5);
+        }
+
         [Fact]
         public void HostGameRunsAMatchOfTwoLocalProfilesAndEndsBackInTheOnlineLobby()
         {
@@ -36,12 +47,7 @@ namespace BalloonCars.Tests
                 OnlinePlayer first = (OnlinePlayer)session.AllGamers[0].Tag;
                 OnlinePlayer second = (OnlinePlayer)session.AllGamers[1].Tag;
 
-                game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
-                Vector3 start = first.vehicle.position;
-                Driver.Hold(PlayerIndex.One, rightTrigger: 1);
-                game.Tick(10);
-                Driver.Hold(PlayerIndex.One);
-                Assert.True(Vector3.Distance(start, first.vehicle.position) > 5);
+                DrivesOnceTheRoundStarts(game, first);
 
                 // Three cans lost, half a second apart (the immunity after each), put the second kart out.
                 for (int can = 0; can < 3; can++)
@@ -90,17 +96,31 @@ namespace BalloonCars.Tests
         }
 
         [Fact]
-        public void AnAcceptedInviteJoinsTheInvitingSessionInTheOnlineLobby()
+        public void AnAcceptedInviteJoinsTheInvitingSessionWhoseHostStartsAndEndsTheMatch()
         {
             using (BalloonCars game = Driver.AtMenu())
             {
                 Guide.SetBought();
                 game.SignIn(PlayerIndex.One);
 
-                RemoteConsole.HostSession(4, "Inviter").Invite(Gamer.SignedInGamers[PlayerIndex.One]);
+                RemoteConsole inviter = RemoteConsole.HostSession(4, "Inviter");
+                inviter.Invite(Gamer.SignedInGamers[PlayerIndex.One]);
                 game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
-
                 Assert.Equal(new[] { "Inviter", "Player1" }, NetworkManager.instance.networkSession.AllGamers.Select(g => g.Gamertag));
+
+                // The host's game sends its avatar to a gamer who joins, and readies up.
+                PacketWriter writer = new PacketWriter();
+                writer.Write("avatardata");
+                writer.Write(AvatarDescription.CreateRandom().Description);
+                inviter.SendData(inviter.Gamers[0], writer);
+                inviter.SetReady(inviter.Gamers[0], true);
+                game.Press(PlayerIndex.One, Buttons.X);
+                inviter.StartGame();
+                game.TickUntil(() => game.State() == EGameState.ONLINEGAME);
+                DrivesOnceTheRoundStarts(game, (OnlinePlayer)NetworkManager.instance.networkSession.LocalGamers[0].Tag);
+
+                inviter.EndGame();
+                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
             }
         }
 
