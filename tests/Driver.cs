@@ -68,6 +68,18 @@ namespace BalloonCars.Tests
             return game;
         }
 
+        /// <summary>Bought, pad One signed in, and invited from the menu into the online lobby of another console's session.</summary>
+        public static BalloonCars GuestOnline(out RemoteConsole host)
+        {
+            BalloonCars game = AtMenu();
+            Guide.SetBought();
+            game.SignIn(PlayerIndex.One);
+            host = RemoteConsole.HostSession(4, "Host");
+            host.Invite(Gamer.SignedInGamers[PlayerIndex.One]);
+            game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
+            return game;
+        }
+
         /// <summary>The local lobby from the menu, with pad One signed in and joined.</summary>
         public static BalloonCars InLobby()
         {

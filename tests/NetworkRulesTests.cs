@@ -138,14 +138,8 @@ namespace BalloonCars.Tests
         [Fact]
         public void WhenTheHostLeavesTheSessionEndsAndTheGameGoesBackToTheMenu()
         {
-            using (BalloonCars game = Driver.AtMenu())
+            using (BalloonCars game = Driver.GuestOnline(out RemoteConsole host))
             {
-                Guide.SetBought();
-                game.SignIn(PlayerIndex.One);
-                RemoteConsole host = RemoteConsole.HostSession(4, "Host");
-                host.Invite(Gamer.SignedInGamers[PlayerIndex.One]);
-                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
-
                 host.Leave();
                 game.TickUntil(() => game.State() == EGameState.MENU);
                 Assert.Null(NetworkManager.instance.networkSession);

@@ -98,15 +98,9 @@ namespace BalloonCars.Tests
         [Fact]
         public void AnAcceptedInviteJoinsTheInvitingSessionWhoseHostStartsAndEndsTheMatch()
         {
-            using (BalloonCars game = Driver.AtMenu())
+            using (BalloonCars game = Driver.GuestOnline(out RemoteConsole inviter))
             {
-                Guide.SetBought();
-                game.SignIn(PlayerIndex.One);
-
-                RemoteConsole inviter = RemoteConsole.HostSession(4, "Inviter");
-                inviter.Invite(Gamer.SignedInGamers[PlayerIndex.One]);
-                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
-                Assert.Equal(new[] { "Inviter", "Player1" }, NetworkManager.instance.networkSession.AllGamers.Select(g => g.Gamertag));
+                Assert.Equal(new[] { "Host", "Player1" }, NetworkManager.instance.networkSession.AllGamers.Select(g => g.Gamertag));
 
                 // The host's game sends its avatar to a gamer who joins, and readies up.
                 PacketWriter writer = new PacketWriter();
