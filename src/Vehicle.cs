@@ -929,9 +929,7 @@ namespace BalloonCars
                     InputState.instance.SetRumble(this.playerIndex, 0.50f, 0.50f, 0.50f);
 
                     explosionSound = SoundManager.instance.PlaySound("ExplosionShort");
-                    // hitSound is set only by a collision or bump. A kart killed before ever
-                    // colliding would have no cue here.
-                    if (hitSound.IsPlaying)
+                    if (hitSound != null && hitSound.IsPlaying)
                     {
                         SoundManager.instance.StopSound(hitSound);
                     }

@@ -104,13 +104,10 @@ namespace BalloonCars.Tests
 
         /// <summary>
         /// Puts the karts out as the game does once play runs: each loses its three cans, half a
-        /// second apart (the immunity after a lost can). A kart has always bumped something before
-        /// it is hit, and the last can's explosion stops that bump's sound, so each bumps first.
+        /// second apart (the immunity after a lost can).
         /// </summary>
         public static void KnockOut(this BalloonCars game, params Player[] players)
         {
-            foreach (Player player in players)
-                player.vehicle.DoBump();
             for (int can = 0; can < 3; can++)
             {
                 foreach (Player player in players)

@@ -83,16 +83,19 @@ namespace BalloonCars.Tests
         {
             using (BalloonCars game = Driver.InLocalMatch())
             {
-                Player ai = GameManager.instance.GetPlayer(PlayerIndex.Two);
+                Player idle = GameManager.instance.GetPlayer(PlayerIndex.One);
                 game.Press(PlayerIndex.One, Buttons.A);
                 game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
 
-                game.KnockOut(ai);
-                Assert.True(ai.vehicle.dead);
-                game.Tick(130);
-                Assert.False(ai.playerOut);
+                // Pad One's kart has not moved or bumped anything when spikes take its last can,
+                // the one can that sudden death leaves.
+                idle.noOfGasCans = idle.vehicle.noOfCans = 1;
+                idle.HitGasCan();
+                Assert.True(idle.vehicle.dead);
+                game.Tick(170);
+                Assert.False(idle.playerOut);
                 game.Tick(15);
-                Assert.True(ai.playerOut);
+                Assert.True(idle.playerOut);
                 Assert.False(GameManager.instance.CheckWin());
             }
         }
