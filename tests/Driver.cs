@@ -139,12 +139,12 @@ namespace BalloonCars.Tests
         }
 
         /// <summary>
-        /// One frame with the buttons held, then two with them released: InputState updates after
-        /// the screens, so they see a press one frame late, and a choice is acted on the frame after.
+        /// One frame with the buttons and triggers held, then two with them released: InputState updates
+        /// after the screens, so they see a press one frame late, and a choice is acted on the frame after.
         /// </summary>
-        public static void Press(this Game game, PlayerIndex pad, Buttons buttons)
+        public static void Press(this Game game, PlayerIndex pad, Buttons buttons, float rightTrigger = 0, float leftTrigger = 0)
         {
-            Hold(pad, buttons);
+            Hold(pad, buttons, rightTrigger: rightTrigger, leftTrigger: leftTrigger);
             game.Tick();
             Hold(pad);
             game.Tick(2);

@@ -11,14 +11,6 @@ namespace BalloonCars.Tests
     /// <summary>The local lobby's jobs: a player's options, the full version's seats and arenas, and sign-out.</summary>
     public class LobbyTests
     {
-        static void Pull(BalloonCars game, float right, float left)
-        {
-            Driver.Hold(PlayerIndex.One, rightTrigger: right, leftTrigger: left);
-            game.Tick();
-            Driver.Hold(PlayerIndex.One);
-            game.Tick(2);
-        }
-
         [Fact]
         public void ShouldersChangeColourTriggersDifficultyTheDPadTheTrialsTwoArenasAndBLeaves()
         {
@@ -41,12 +33,12 @@ namespace BalloonCars.Tests
                 Assert.Equal(0, lobby.currentArena);
 
                 Assert.Equal(AIDifficulty.Medium, GameManager.instance.difficulty);
-                Pull(game, 1, 0);
-                Pull(game, 1, 0);
+                game.Press(PlayerIndex.One, Buttons.None, rightTrigger: 1);
+                game.Press(PlayerIndex.One, Buttons.None, rightTrigger: 1);
                 Assert.Equal(AIDifficulty.Extreme, GameManager.instance.difficulty);
-                Pull(game, 1, 0);
+                game.Press(PlayerIndex.One, Buttons.None, rightTrigger: 1);
                 Assert.Equal(AIDifficulty.Easy, GameManager.instance.difficulty);
-                Pull(game, 0, 1);
+                game.Press(PlayerIndex.One, Buttons.None, leftTrigger: 1);
                 Assert.Equal(AIDifficulty.Extreme, GameManager.instance.difficulty);
 
                 game.Press(PlayerIndex.One, Buttons.B);
