@@ -73,20 +73,10 @@ namespace CustomAvatarAnimation
             }
         }
 
-        /// <summary>Past the end the clip wraps round when looping, and otherwise stops at its end.</summary>
+        /// <summary>As a preset's AvatarAnimation moves on: wrapping round when looping, and otherwise stopping at the end.</summary>
         public void Update(TimeSpan elapsedAnimationTime, bool loop)
         {
-            TimeSpan position = currentPosition + elapsedAnimationTime;
-            if (position > length)
-            {
-                if (!loop)
-                    position = length;
-                else if (length > TimeSpan.Zero)
-                    position = TimeSpan.FromTicks(position.Ticks % length.Ticks);
-                else
-                    position = TimeSpan.Zero;
-            }
-            CurrentPosition = position;
+            CurrentPosition = AvatarAnimation.Advance(currentPosition, elapsedAnimationTime, length, loop);
         }
     }
 }

@@ -407,13 +407,23 @@ namespace Microsoft.Xna.Framework.GamerServices
         public ReadOnlyCollection<Matrix> BoneTransforms { get { return identityBones; } }
         public AvatarExpression Expression { get { return new AvatarExpression(); } }
 
-        /// <summary>Moves on by the elapsed time. Past the end, a loop wraps round; otherwise it stops at Length.</summary>
         public void Update(TimeSpan elapsedAnimationTime, bool loop)
         {
-            TimeSpan position = CurrentPosition + elapsedAnimationTime;
-            if (position >= Length)
-                position = loop ? TimeSpan.FromTicks(position.Ticks % Length.Ticks) : Length;
-            CurrentPosition = position;
+            CurrentPosition = Advance(CurrentPosition, elapsedAnimationTime, Length, loop);
+        }
+
+        /// <summary>
+        /// A clip's position moved on by the elapsed time. At or past the end, a loop wraps round (a clip
+        /// of no length stays at zero); otherwise it stops at the end.
+        /// </summary>
+        internal static TimeSpan Advance(TimeSpan position, TimeSpan elapsed, TimeSpan length, bool loop)
+        {
+            position += elapsed;
+            if (position < length)
+                return position;
+            if (!loop)
+                return length;
+            return length > TimeSpan.Zero ? TimeSpan.FromTicks(position.Ticks % length.Ticks) : TimeSpan.Zero;
         }
     }
 }
