@@ -44,6 +44,7 @@ namespace BalloonCars
         float countdownTimer = 4;
 
         int winningPlayer = 0;
+        string winnerGamertag;
 
         public bool playerIntro = false;
         public int playerToDraw = 0;
@@ -539,12 +540,13 @@ namespace BalloonCars
                     }
                 }
 
-                // The round ends only when exactly one vehicle is left. If the last two die on the
-                // same frame the count goes straight to zero and gameEnded stays false.
-                if (playersStillIn == 1)
+                // The round ends when one vehicle is left, or none when the last two die on the
+                // same frame. Then nobody wins, which winningPlayer keeps as -2.
+                if (playersStillIn <= 1)
                 {
                     startRoundTimer = false;
                     gameEnded = true;
+                    winningPlayer = -2;
 
                     foreach (Player p in playerList)
                     {
@@ -552,7 +554,7 @@ namespace BalloonCars
                         {
                             // A computer winner is stored as -1 and a human winner as its
                             // PlayerIndex value (0..3), which is what Draw tests to pick the win
-                            // message.
+                            // message. A human's gamertag is kept for it too.
                             if (p.isAIControlled)
                             {
                                 winningPlayer = -1;
@@ -560,6 +562,7 @@ namespace BalloonCars
                             else
                             {
                                 winningPlayer = (int)p.playerIndex;
+                                winnerGamertag = p.gamer.Gamertag;
                             }
 
                             p.HasWon();
@@ -850,14 +853,14 @@ namespace BalloonCars
                     sb.DrawString(font, "CPU Player Wins!", screenCentreOffset - (winMeasure / 2), Color.Black);
                     sb.DrawString(font, "CPU Player Wins!", screenCentre - (winMeasure / 2), Color.White);
                 }
-                else
+                else if (winningPlayer >= 0)
                 {
-                    // winningPlayer is never -1 here, so it is cast back to a PlayerIndex to find
-                    // the winner's gamertag.
-                    Vector2 winMeasure = font.MeasureString(instance.GetPlayer((PlayerIndex)winningPlayer).gamer.Gamertag + " Wins!");
+                    // The gamertag was kept when the round ended, as the winner may sign out
+                    // before the end screen closes.
+                    Vector2 winMeasure = font.MeasureString(winnerGamertag + " Wins!");
 
-                    sb.DrawString(font, instance.GetPlayer((PlayerIndex)winningPlayer).gamer.Gamertag + " Wins!", screenCentreOffset - (winMeasure / 2), Color.Black);
-                    sb.DrawString(font, instance.GetPlayer((PlayerIndex)winningPlayer).gamer.Gamertag + " Wins!", screenCentre - (winMeasure / 2), Color.White);
+                    sb.DrawString(font, winnerGamertag + " Wins!", screenCentreOffset - (winMeasure / 2), Color.Black);
+                    sb.DrawString(font, winnerGamertag + " Wins!", screenCentre - (winMeasure / 2), Color.White);
                 }
             }
 

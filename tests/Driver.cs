@@ -102,6 +102,15 @@ namespace BalloonCars.Tests
             return game;
         }
 
+        /// <summary>A local match as InLocalMatch, whose round intro pad One skipped with A: the round is in play.</summary>
+        public static BalloonCars InLocalPlay()
+        {
+            BalloonCars game = InLocalMatch();
+            game.Press(PlayerIndex.One, Buttons.A);
+            game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
+            return game;
+        }
+
         /// <summary>
         /// Puts the karts out as the game does once play runs: each loses its three cans, half a
         /// second apart (the immunity after a lost can).

@@ -51,6 +51,23 @@ namespace BalloonCars.Tests
         }
 
         [Fact]
+        public void TheMatchEndsWhenTheLastKartsGoOutOnTheSameFrameAndWhenTheWinnerSignsOutOnTheEndScreen()
+        {
+            using (BalloonCars game = Driver.InLocalPlay())
+            {
+                game.KnockOut(GameManager.instance.playerList.ToArray());
+                game.TickUntil(() => game.State() == EGameState.UPSELL);
+            }
+
+            using (BalloonCars game = Driver.InLocalPlay())
+            {
+                game.KnockOut(GameManager.instance.playerList.Where(p => p.isAIControlled).ToArray());
+                Gamer.SignedInGamers[PlayerIndex.One].SignOut();
+                game.TickUntil(() => game.State() == EGameState.UPSELL);
+            }
+        }
+
+        [Fact]
         public void StartPausesTheMatchResumeGoesOnAndQuitReturnsToTheLobby()
         {
             using (BalloonCars game = Driver.InLocalMatch())

@@ -52,11 +52,9 @@ namespace BalloonCars.Tests
         [Fact]
         public void OnlyInSuddenDeathABoostTriplesSpeedForAQuarterSecondThenRechargesForFive()
         {
-            using (BalloonCars game = Driver.InLocalMatch())
+            using (BalloonCars game = Driver.InLocalPlay())
             {
                 Vehicle kart = GameManager.instance.GetPlayer(PlayerIndex.One).vehicle;
-                game.Press(PlayerIndex.One, Buttons.A);
-                game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
                 game.Press(PlayerIndex.One, Buttons.A);
                 Assert.Equal(1.5f, kart.moveSpeed);
 
@@ -81,11 +79,9 @@ namespace BalloonCars.Tests
         [Fact]
         public void AKartThatLosesItsLastCanIsOutThreeSecondsLater()
         {
-            using (BalloonCars game = Driver.InLocalMatch())
+            using (BalloonCars game = Driver.InLocalPlay())
             {
                 Player idle = GameManager.instance.GetPlayer(PlayerIndex.One);
-                game.Press(PlayerIndex.One, Buttons.A);
-                game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
 
                 // Pad One's kart has not moved or bumped anything when spikes take its last can,
                 // the one can that sudden death leaves.
