@@ -41,6 +41,7 @@ namespace BalloonCars
         public bool quitGame;
         float gameEndTimer;
         int winningPlayer;
+        string winnerGamertag;
 
         public PickupManager pickupManager = PickupManager.instance;
 
@@ -885,10 +886,12 @@ namespace BalloonCars
                                     count++;
                             }
 
-                            if (count == 1)
+                            //one left wins; none left, when the last two die on the same frame, is no winner
+                            if (count <= 1)
                             {
                                 startRoundTimer = false;
                                 gameEnded = true;
+                                winnerGamertag = null;
 
                                 foreach (NetworkGamer g in networkSession.AllGamers)
                                 {
@@ -897,6 +900,7 @@ namespace BalloonCars
                                     if (p.vehicle.dead == false)
                                     {
                                         winningPlayer = p.index;
+                                        winnerGamertag = g.Gamertag;
                                         p.HasWon();
                                     }
 
@@ -1167,11 +1171,12 @@ namespace BalloonCars
                 }
             }
 
-            if (gameEnded == true)
+            //the winner's gamertag is kept, as the winner may leave before the end screen closes
+            if (gameEnded == true && winnerGamertag != null)
             {
-                Vector2 offset = font.MeasureString(networkSession.AllGamers[winningPlayer].Gamertag + " Wins!");
-                sb.DrawString(font, networkSession.AllGamers[winningPlayer].Gamertag + " Wins!", screenCentreOffset - offset / 2, Color.Black);
-                sb.DrawString(font, networkSession.AllGamers[winningPlayer].Gamertag + " Wins!", screenCentre - offset / 2, Color.White);
+                Vector2 offset = font.MeasureString(winnerGamertag + " Wins!");
+                sb.DrawString(font, winnerGamertag + " Wins!", screenCentreOffset - offset / 2, Color.Black);
+                sb.DrawString(font, winnerGamertag + " Wins!", screenCentre - offset / 2, Color.White);
             }
 
             sb.End();

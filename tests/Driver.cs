@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -117,10 +118,21 @@ namespace BalloonCars.Tests
         /// </summary>
         public static void KnockOut(this BalloonCars game, params Player[] players)
         {
+            KnockOut(game, players.Select(player => (Action)player.HitGasCan).ToArray());
+        }
+
+        /// <summary>Puts the karts of an online match out, as KnockOut does with a local match's.</summary>
+        public static void KnockOut(this BalloonCars game, params OnlinePlayer[] players)
+        {
+            KnockOut(game, players.Select(player => (Action)player.HitGasCan).ToArray());
+        }
+
+        static void KnockOut(BalloonCars game, Action[] hitGasCans)
+        {
             for (int can = 0; can < 3; can++)
             {
-                foreach (Player player in players)
-                    player.HitGasCan();
+                foreach (Action hitGasCan in hitGasCans)
+                    hitGasCan();
                 game.Tick(40);
             }
         }

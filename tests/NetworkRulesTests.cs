@@ -23,6 +23,20 @@ namespace BalloonCars.Tests
             return game;
         }
 
+        /// <summary>Hosting, where the visitor sends its avatar and readies up with pad One: the match begins.</summary>
+        static BalloonCars InPlay(out RemoteConsole visitor)
+        {
+            BalloonCars game = Hosting(out visitor);
+            PacketWriter avatar = new PacketWriter();
+            avatar.Write("avatardata");
+            avatar.Write(AvatarDescription.CreateRandom().Description);
+            visitor.SendData(visitor.Gamers[0], avatar);
+            visitor.SetReady(visitor.Gamers[0], true);
+            game.Press(PlayerIndex.One, Buttons.X);
+            game.TickUntil(() => game.State() == EGameState.ONLINEGAME);
+            return game;
+        }
+
         static List<string> LobbyPacketsTo(RemoteConsole console)
         {
             List<string> kinds = new List<string>();
@@ -72,17 +86,10 @@ namespace BalloonCars.Tests
         [Fact]
         public void InPlayARemoteGamersPositionCansAndPickupsComeFromItsPackets()
         {
-            using (BalloonCars game = Hosting(out RemoteConsole visitor))
+            using (BalloonCars game = InPlay(out RemoteConsole visitor))
             {
                 NetworkGamer gamer = visitor.Gamers[0];
                 OnlinePlayer remote = (OnlinePlayer)gamer.Tag;
-                writer.Write("avatardata");
-                writer.Write(AvatarDescription.CreateRandom().Description);
-                visitor.SendData(gamer, writer);
-                visitor.SetReady(gamer, true);
-                game.Press(PlayerIndex.One, Buttons.X);
-                game.TickUntil(() => game.State() == EGameState.ONLINEGAME);
-
                 writer.Write(1);
                 writer.Write(new Vector3(10, 0, 20));
                 writer.Write(90f);
@@ -117,6 +124,18 @@ namespace BalloonCars.Tests
                 visitor.SendData(gamer, writer);
                 game.Tick(2);
                 Assert.Equal(2, remote.noOfGasCans);
+            }
+        }
+
+        [Fact]
+        public void AWinnerWhoLeavesOnTheEndScreenLeavesTheMatchToEndInTheLobby()
+        {
+            using (BalloonCars game = InPlay(out RemoteConsole visitor))
+            {
+                game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
+                game.KnockOut((OnlinePlayer)NetworkManager.instance.networkSession.LocalGamers[0].Tag);
+                visitor.Leave();
+                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
             }
         }
 

@@ -49,17 +49,23 @@ namespace BalloonCars.Tests
 
                 DrivesOnceTheRoundStarts(game, first);
 
-                // Three cans lost, half a second apart (the immunity after each), put the second kart out.
-                for (int can = 0; can < 3; can++)
-                {
-                    second.HitGasCan();
-                    game.Tick(40);
-                }
+                game.KnockOut(second);
                 Assert.True(second.vehicle.dead);
 
                 game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
                 Assert.Equal(NetworkSessionState.Lobby, session.SessionState);
                 Assert.Same(session, NetworkManager.instance.networkSession);
+            }
+        }
+
+        [Fact]
+        public void AnOnlineMatchEndsWhenItsLastKartsGoOutOnTheSameFrame()
+        {
+            using (BalloonCars game = InHostedMatch())
+            {
+                game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
+                game.KnockOut(NetworkManager.instance.networkSession.AllGamers.Select(g => (OnlinePlayer)g.Tag).ToArray());
+                game.TickUntil(() => game.State() == EGameState.ONLINELOBBY);
             }
         }
 
