@@ -164,9 +164,7 @@ namespace BalloonCars
             }
             else if (moveRight == true && moveRight != prevMoveRight)
             {
-                // Only indices up to Count - 2 are reachable, so the last entry in environmentList
-                // can never be selected here. With 5 environments, currentMap stops at 3.
-                if (NetworkManager.instance.currentMap < GameManager.instance.environmentManager.environmentList.Count - 2)
+                if (NetworkManager.instance.currentMap < GameManager.instance.environmentManager.environmentList.Count - 1)
                 {
                     NetworkManager.instance.currentMap++;
                     NetworkManager.instance.MapChange(NetworkManager.instance.currentMap);

@@ -66,11 +66,11 @@ namespace BalloonCars.Tests
                 Assert.Equal(Color.Red, remote.vehicle.actualColour);
                 Assert.Equal(3, NetworkManager.instance.currentMap);
 
-                // Only the host picks the map, and the random entry is out of its reach.
+                // Only the host picks the map, as far as the last entry, the random one.
                 for (int i = 0; i < 3; i++)
                     game.Press(PlayerIndex.One, Buttons.DPadRight);
-                Assert.Equal(4, NetworkManager.instance.currentMap);
-                Assert.Equal(new[] { "mapdata" }, LobbyPacketsTo(visitor));
+                Assert.Equal(5, NetworkManager.instance.currentMap);
+                Assert.Equal(new[] { "mapdata", "mapdata" }, LobbyPacketsTo(visitor));
 
                 // A third local profile finds no room: two per console.
                 Driver.Hold(PlayerIndex.Two);
