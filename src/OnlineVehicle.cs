@@ -672,10 +672,10 @@ namespace BalloonCars
             }
        
             //Wheel turning
-            if (currentCarState == CarState.Straight)
+            if (currentCarState == CarState.TurnLeft)
             {
-                // The Straight state moves the front wheels toward +15 degrees. TurnRight moves
-                // them toward -15. Any other state, including TurnLeft, snaps them to 0.
+                // TurnLeft moves the front wheels toward +15 degrees and TurnRight toward -15.
+                // Straight snaps them to 0.
                 wheelTurn += 5;
                 if (wheelTurn > 15) wheelTurn = 15;
             }

@@ -26,15 +26,22 @@ namespace BalloonCars.Tests
             return game;
         }
 
-        /// <summary>Once the round starts, the kart of pad One's player moves on its right trigger.</summary>
+        /// <summary>
+        /// Once the round starts, the kart of pad One's player moves on its right trigger with its front
+        /// wheels straight, and they turn left with the stick.
+        /// </summary>
         static void DrivesOnceTheRoundStarts(BalloonCars game, OnlinePlayer player)
         {
             game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
             Vector3 start = player.vehicle.position;
             Driver.Hold(PlayerIndex.One, rightTrigger: 1);
             game.Tick(10);
-            Driver.Hold(PlayerIndex.One);
             Assert.True(Vector3.Distance(start, player.vehicle.position) > 5);
+            Assert.Equal(0, player.vehicle.wheelTurn);
+            Driver.Hold(PlayerIndex.One, leftStickX: -1, rightTrigger: 1);
+            game.Tick(3);
+            Driver.Hold(PlayerIndex.One);
+            Assert.Equal(15, player.vehicle.wheelTurn);
         }
 
         [Fact]
