@@ -131,6 +131,12 @@ namespace BalloonCars
             // from them.
             VertexPositionColorTexture[] particleVertices = new VertexPositionColorTexture[count * 6];
 
+            // The last Update's buffer and declaration are released before this one replaces them.
+            if (particleVertexBuffer != null)
+                particleVertexBuffer.Dispose();
+            if (particleVertexDeclaration != null)
+                particleVertexDeclaration.Dispose();
+
             if (count > 0)
             {
                 int i = 0;

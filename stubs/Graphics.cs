@@ -475,6 +475,8 @@ namespace Microsoft.Xna.Framework.Graphics
     public class VertexDeclaration
     {
         public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements) { }
+
+        public void Dispose() { }
     }
 
     public class VertexBuffer
@@ -483,7 +485,12 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public int SizeInBytes { get; private set; }
 
+        /// <summary>For tests: whether Dispose has released the buffer.</summary>
+        public bool IsDisposed { get; private set; }
+
         public void SetData<T>(T[] data) where T : struct { }
+
+        public void Dispose() { IsDisposed = true; }
     }
 
     public class VertexStream

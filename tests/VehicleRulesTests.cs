@@ -88,7 +88,12 @@ namespace BalloonCars.Tests
                 idle.noOfGasCans = idle.vehicle.noOfCans = 1;
                 idle.HitGasCan();
                 Assert.True(idle.vehicle.dead);
-                game.Tick(170);
+                // Each frame's particle vertex buffer is released when the next frame makes its own.
+                game.Tick();
+                VertexBuffer particles = Driver.Field<VertexBuffer>(ParticleSystem.instance, "particleVertexBuffer");
+                game.Tick();
+                Assert.True(particles.IsDisposed);
+                game.Tick(168);
                 Assert.False(idle.playerOut);
                 game.Tick(15);
                 Assert.True(idle.playerOut);
