@@ -28,6 +28,9 @@ namespace BalloonCars
         public float speedTimer;
         public int noOfGasCans = 3;  //assigned to 3 as it's the default per round      
         public UsableColour playerColour = UsableColour.White;
+        // One generator for every player, so computer players set up within the same clock tick
+        // still draw their own colours.
+        private static Random rand = new Random();
 
         public Player(PlayerIndex index, bool aiPlayer)
         {
@@ -48,9 +51,6 @@ namespace BalloonCars
             vehicle.Initialise(content);
             if (isAIControlled)
             {
-                // A new Random is created on each call, so computer players set up within the same
-                // clock tick can get the same colour.
-                Random rand = new Random();
                 // Picks from the first ten UsableColour values.
                 playerColour = (UsableColour)rand.Next(10);
                 vehicle.SetActualColour(playerColour);
