@@ -206,6 +206,8 @@ namespace BalloonCars
 
             if (quitToMenu)
             {
+                changeMusic = false;
+
                 // When leaving a local match, the game returns to the offline lobby.
                 if (gameState == EGameState.GAME)
                 {
