@@ -142,6 +142,7 @@ namespace BalloonCars
             if (networkSession != null)
             {
                 networkSession.Dispose();
+                networkSession = null;
             }
 
             try
