@@ -280,7 +280,7 @@ namespace BalloonCars
                     {
                         for (PlayerIndex user = PlayerIndex.One; user <= PlayerIndex.Four; ++user)
                         {
-                            if (InputState.instance.IsPadButtonHit(user, PadButtons.Start) && gameState == EGameState.GAME && !gameManager.GetPlayer(user).playerOut && !gameManager.GetPlayer(user).isAIControlled && !isChangingState)
+                            if (InputState.instance.IsPadButtonHit(user, PadButtons.Start) && gameState == EGameState.GAME && gameManager.PlayerExists(user) && !gameManager.GetPlayer(user).playerOut && !gameManager.GetPlayer(user).isAIControlled && !isChangingState)
                             {
                                 // Start toggles the pause, so the same button both pauses and
                                 // resumes. The pause menu remembers which pad opened it.
@@ -314,7 +314,7 @@ namespace BalloonCars
                     {
                         for (PlayerIndex user = PlayerIndex.One; user <= PlayerIndex.Four; ++user)
                         {
-                            if (InputState.instance.IsPadButtonHit(user, PadButtons.Start) && gameState == EGameState.GAME && !isChangingState && !gameManager.GetPlayer(user).isAIControlled)
+                            if (InputState.instance.IsPadButtonHit(user, PadButtons.Start) && gameState == EGameState.GAME && !isChangingState && gameManager.PlayerExists(user) && !gameManager.GetPlayer(user).isAIControlled)
                             {
                                 gameManager.gamePaused = !gameManager.gamePaused;
                                 pause = !pause;

@@ -598,7 +598,9 @@ namespace BalloonCars
 
         public void PlayerToDraw(PlayerIndex p)
         {
-            if (!GetPlayer(p).isAIControlled)
+            // A seat whose gamer signed out during the match is empty; it keeps its index, and
+            // Draw draws no name for it.
+            if (!PlayerExists(p) || !GetPlayer(p).isAIControlled)
             {
                 playerToDraw = (int)p;
             }
@@ -613,8 +615,8 @@ namespace BalloonCars
             sb.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
 
             // playerToDraw uses 0..3 for a human seat and -1 for a computer player, as
-            // PlayerToDraw sets it. Any other value draws no name.
-            if (playerIntro)
+            // PlayerToDraw sets it. Any other value, or an empty seat, draws no name.
+            if (playerIntro && (playerToDraw < 0 || PlayerExists((PlayerIndex)playerToDraw)))
             {
                 switch (playerToDraw)
                 {

@@ -51,19 +51,37 @@ namespace BalloonCars.Tests
         }
 
         [Fact]
-        public void TheMatchEndsWhenTheLastKartsGoOutOnTheSameFrameAndWhenTheWinnerSignsOutOnTheEndScreen()
+        public void WhenTheLastKartsGoOutOnTheSameFrameNobodyWinsAndTheMatchStillEnds()
         {
             using (BalloonCars game = Driver.InLocalPlay())
             {
                 game.KnockOut(GameManager.instance.playerList.ToArray());
                 game.TickUntil(() => game.State() == EGameState.UPSELL);
             }
+        }
 
-            using (BalloonCars game = Driver.InLocalPlay())
+        [Fact]
+        public void AGamerWhoSignsOutDuringAMatchLeavesAnEmptySeatFromTheIntroToTheEndScreen()
+        {
+            using (BalloonCars game = Driver.InLobby())
             {
+                Guide.SetBought();
+                Driver.Hold(PlayerIndex.Two);
+                game.Press(PlayerIndex.Two, Buttons.A);
+                game.Press(PlayerIndex.One, Buttons.X);
+                game.Press(PlayerIndex.Two, Buttons.X);
+                game.TickUntil(() => game.State() == EGameState.GAME);
+
+                // Pad Two signs out before the intro shows its seat, and later presses Start.
+                Gamer.SignedInGamers[PlayerIndex.Two].SignOut();
+                game.TickUntil(() => Camera.instance.currentCameraState == CameraState.Game);
+                game.Press(PlayerIndex.Two, Buttons.Start);
+                Assert.False(GameManager.instance.gamePaused);
+
+                // Pad One wins, and signs out on the end screen.
                 game.KnockOut(GameManager.instance.playerList.Where(p => p.isAIControlled).ToArray());
                 Gamer.SignedInGamers[PlayerIndex.One].SignOut();
-                game.TickUntil(() => game.State() == EGameState.UPSELL);
+                game.TickUntil(() => game.State() == EGameState.LOBBY);
             }
         }
 
