@@ -91,6 +91,16 @@ namespace BalloonCars.Tests
             return game;
         }
 
+        /// <summary>Bought, and the local lobby with pad One joined, where pad Two joins too.</summary>
+        public static BalloonCars InLobbyWithPadTwo()
+        {
+            BalloonCars game = InLobby();
+            Guide.SetBought();
+            Hold(PlayerIndex.Two);
+            game.Press(PlayerIndex.Two, Buttons.A);
+            return game;
+        }
+
         /// <summary>
         /// A local match from the lobby: pad One readies up alone and AI fills the other seats.
         /// The match is in its round intro, where nothing moves yet.
@@ -135,6 +145,16 @@ namespace BalloonCars.Tests
                     hitGasCan();
                 game.Tick(40);
             }
+        }
+
+        /// <summary>The first gamer of another console sends its avatar, as the game sends its own, and readies up.</summary>
+        public static void SendsAvatarAndReadies(this RemoteConsole console)
+        {
+            PacketWriter avatar = new PacketWriter();
+            avatar.Write("avatardata");
+            avatar.Write(AvatarDescription.CreateRandom().Description);
+            console.SendData(console.Gamers[0], avatar);
+            console.SetReady(console.Gamers[0], true);
         }
 
         public static void Tick(this Game game, int frames = 1)

@@ -111,11 +111,8 @@ namespace BalloonCars.Tests
         [Fact]
         public void InTheLobbyBDropsAJoinedPlayerButNotTheLeaderAndAnEmptyLobbyIsNotReady()
         {
-            using (BalloonCars game = Driver.InLobby())
+            using (BalloonCars game = Driver.InLobbyWithPadTwo())
             {
-                Guide.SetBought();
-                Driver.Hold(PlayerIndex.Two);
-                game.Press(PlayerIndex.Two, Buttons.A);
                 game.Press(PlayerIndex.Two, Buttons.B);
                 Assert.False(GameManager.instance.PlayerExists(PlayerIndex.Two));
                 Assert.Equal(EGameState.LOBBY, game.State());

@@ -92,11 +92,8 @@ namespace BalloonCars.Tests
         [Fact]
         public void AProfileThatSignsOutLeavesTheLobbyAndTheMenuPassesToTheNextHuman()
         {
-            using (BalloonCars game = Driver.InLobby())
+            using (BalloonCars game = Driver.InLobbyWithPadTwo())
             {
-                Guide.SetBought();
-                Driver.Hold(PlayerIndex.Two);
-                game.Press(PlayerIndex.Two, Buttons.A);
                 Assert.True(GameManager.instance.PlayerExists(PlayerIndex.Two));
 
                 Gamer.SignedInGamers[PlayerIndex.One].SignOut();

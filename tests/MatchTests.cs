@@ -63,11 +63,8 @@ namespace BalloonCars.Tests
         [Fact]
         public void AGamerWhoSignsOutDuringAMatchLeavesAnEmptySeatFromTheIntroToTheEndScreen()
         {
-            using (BalloonCars game = Driver.InLobby())
+            using (BalloonCars game = Driver.InLobbyWithPadTwo())
             {
-                Guide.SetBought();
-                Driver.Hold(PlayerIndex.Two);
-                game.Press(PlayerIndex.Two, Buttons.A);
                 game.Press(PlayerIndex.One, Buttons.X);
                 game.Press(PlayerIndex.Two, Buttons.X);
                 game.TickUntil(() => game.State() == EGameState.GAME);

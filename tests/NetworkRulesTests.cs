@@ -27,11 +27,7 @@ namespace BalloonCars.Tests
         static BalloonCars InPlay(out RemoteConsole visitor)
         {
             BalloonCars game = Hosting(out visitor);
-            PacketWriter avatar = new PacketWriter();
-            avatar.Write("avatardata");
-            avatar.Write(AvatarDescription.CreateRandom().Description);
-            visitor.SendData(visitor.Gamers[0], avatar);
-            visitor.SetReady(visitor.Gamers[0], true);
+            visitor.SendsAvatarAndReadies();
             game.Press(PlayerIndex.One, Buttons.X);
             game.TickUntil(() => game.State() == EGameState.ONLINEGAME);
             return game;

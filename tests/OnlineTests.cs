@@ -1,6 +1,5 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
 using Xunit;
@@ -116,11 +115,7 @@ namespace BalloonCars.Tests
                 Assert.Equal(new[] { "Host", "Player1" }, NetworkManager.instance.networkSession.AllGamers.Select(g => g.Gamertag));
 
                 // The host's game sends its avatar to a gamer who joins, and readies up.
-                PacketWriter writer = new PacketWriter();
-                writer.Write("avatardata");
-                writer.Write(AvatarDescription.CreateRandom().Description);
-                inviter.SendData(inviter.Gamers[0], writer);
-                inviter.SetReady(inviter.Gamers[0], true);
+                inviter.SendsAvatarAndReadies();
                 game.Press(PlayerIndex.One, Buttons.X);
                 inviter.StartGame();
                 game.TickUntil(() => game.State() == EGameState.ONLINEGAME);
