@@ -40,7 +40,6 @@ namespace BalloonCars
         bool gameEnded;
         public bool quitGame;
         float gameEndTimer;
-        int winningPlayer;
         string winnerGamertag;
 
         public PickupManager pickupManager = PickupManager.instance;
@@ -900,7 +899,6 @@ namespace BalloonCars
 
                                     if (p.vehicle.dead == false)
                                     {
-                                        winningPlayer = p.index;
                                         winnerGamertag = g.Gamertag;
                                         p.HasWon();
                                     }
