@@ -56,7 +56,7 @@ namespace BalloonCars
 		SoundManager soundManager;
 
 		//Temp Variable
-		SpriteFont f;
+		SpriteFont editorFont;
 
 		//Transition Variables
 		EGameState nextGameState;
@@ -143,7 +143,7 @@ namespace BalloonCars
 		{
 			spriteBatch = new SpriteBatch(GraphicsDevice);
 
-			f = Content.Load<SpriteFont>("Fonts/EditorFont");
+			editorFont = Content.Load<SpriteFont>("Fonts/EditorFont");
 			featuresScreen = Content.Load<Texture2D>("Menu/Features"); 
 
 			//Transitions
@@ -421,13 +421,13 @@ namespace BalloonCars
                                 // redraws until the result differs from the last map, so the same
                                 // arena never plays twice in a row. It always ends because five
                                 // values are possible.
-                                int val = lastMap;
-                                while (val == lastMap)
+                                int randomArena = lastMap;
+                                while (randomArena == lastMap)
                                 {
-                                    val = rand.Next(5);
+                                    randomArena = rand.Next(5);
                                 }
-                                world.SetArena(val);
-                                lastMap = val;
+                                world.SetArena(randomArena);
+                                lastMap = randomArena;
                             }
                             else
                             {
@@ -528,13 +528,13 @@ namespace BalloonCars
 							//Set world arena via online lobby data
                             if (NetworkManager.instance.currentMap == 5)
                             {
-                                int val = lastMap;
-                                while (val == lastMap)
+                                int randomArena = lastMap;
+                                while (randomArena == lastMap)
                                 {
-                                    val = rand.Next(5);
+                                    randomArena = rand.Next(5);
                                 }
-                                onlineWorld.SetArena(val);
-                                lastMap = val;
+                                onlineWorld.SetArena(randomArena);
+                                lastMap = randomArena;
                             }
                             else
                             {
@@ -1147,13 +1147,13 @@ namespace BalloonCars
 			{
 				// Convert.ToByte rounds the alpha. It stays within 0 to 255 because the fade code
 				// clamps it at both ends.
-				Color c = new Color(Color.Black, Convert.ToByte(fadeAlpha));
+				Color fadeColour = new Color(Color.Black, Convert.ToByte(fadeAlpha));
 
 				// The black overlay is drawn after the current screen so that it covers
 				// everything, including 3D lobby content.
 				spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.SaveState);
 				
-				spriteBatch.Draw(blackTex, new Rectangle(0, 0, 1280, 720), c);
+				spriteBatch.Draw(blackTex, new Rectangle(0, 0, 1280, 720), fadeColour);
 				
 				spriteBatch.End();
 			}

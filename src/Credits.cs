@@ -254,7 +254,7 @@ namespace BalloonCars
                     }
                     // Fades the portrait with the same alpha as its text.
                     sb.Draw(textureList[avatarDrawIndex], new Vector2(640-(textureList[avatarDrawIndex].Width/2), 400-(textureList[avatarDrawIndex].Height/2)),
-                        new Color(Convert.ToByte(255), Convert.ToByte(255), Convert.ToByte(255), Convert.ToByte(alpha)));
+                        new Color(Color.White, Convert.ToByte(alpha)));
                 }
                 else
                 {

@@ -34,7 +34,6 @@ namespace BalloonCars
 
         public override void Update(GameTime gameTime)
         {
-            double time = gameTime.ElapsedGameTime.TotalMilliseconds;
             base.Update(gameTime);
         }
         /// <summary>
