@@ -557,8 +557,7 @@ namespace BalloonCars
                                 OnlinePlayer p = sender.Tag as OnlinePlayer;
                                 if (p != null)
                                 {
-                                    AvatarDescription a = new AvatarDescription(avatarData);
-                                    p.avatar.SetDescription(a);
+                                    p.avatar.SetDescription(new AvatarDescription(avatarData));
                                     p.avatar.Initialise(content);
 
                                     //update the ID and Pos of this player
@@ -1073,85 +1072,85 @@ namespace BalloonCars
                     sb.DrawString(font, "Sudden Death!", new Vector2(640, 160) - offset / 2, Color.White);
                 }
 
-                foreach (NetworkGamer p in networkSession.AllGamers)
+                foreach (NetworkGamer g in networkSession.AllGamers)
                 {
-                    OnlinePlayer o = (p.Tag as OnlinePlayer);
-                    if (o.index == 0)
+                    OnlinePlayer player = (g.Tag as OnlinePlayer);
+                    if (player.index == 0)
                     {
-                        sb.Draw(o.gamerPic, new Vector2(152, 105), Color.White);
+                        sb.Draw(player.gamerPic, new Vector2(152, 105), Color.White);
 
-                        if (o.noOfGasCans == 3)
+                        if (player.noOfGasCans == 3)
                         {
                             sb.Draw(canImage, new Vector2(149, 173), Color.White);
                             sb.Draw(canImage, new Vector2(149 + 36, 173), Color.White);
                             sb.Draw(canImage, new Vector2(149 + 72, 173), Color.White);
                         }
-                        else if (o.noOfGasCans == 2)
+                        else if (player.noOfGasCans == 2)
                         {
                             sb.Draw(canImage, new Vector2(149, 173), Color.White);
                             sb.Draw(canImage, new Vector2(149 + 36, 173), Color.White);
                         }
-                        else if (o.noOfGasCans == 1)
+                        else if (player.noOfGasCans == 1)
                         {
                             sb.Draw(canImage, new Vector2(149, 173), Color.White);
                         }
                     }
-                    else if (o.index == 1)
+                    else if (player.index == 1)
                     {
-                        sb.Draw(o.gamerPic, new Vector2(1045, 105), Color.White);
+                        sb.Draw(player.gamerPic, new Vector2(1045, 105), Color.White);
 
-                        if (o.noOfGasCans == 3)
+                        if (player.noOfGasCans == 3)
                         {
                             sb.Draw(canImage, new Vector2(1042, 173), Color.White);
                             sb.Draw(canImage, new Vector2(1042 + 36, 173), Color.White);
                             sb.Draw(canImage, new Vector2(1042 + 72, 173), Color.White);
                         }
-                        else if (o.noOfGasCans == 2)
+                        else if (player.noOfGasCans == 2)
                         {
                             sb.Draw(canImage, new Vector2(1042, 173), Color.White);
                             sb.Draw(canImage, new Vector2(1042 + 36, 173), Color.White);
                         }
-                        else if (o.noOfGasCans == 1)
+                        else if (player.noOfGasCans == 1)
                         {
                             sb.Draw(canImage, new Vector2(1042, 173), Color.White);
                         }
                     }
-                    else if (o.index == 2)
+                    else if (player.index == 2)
                     {
-                        sb.Draw(o.gamerPic, new Vector2(152, 510), Color.White);
+                        sb.Draw(player.gamerPic, new Vector2(152, 510), Color.White);
 
-                        if (o.noOfGasCans == 3)
+                        if (player.noOfGasCans == 3)
                         {
                             sb.Draw(canImage, new Vector2(149, 578), Color.White);
                             sb.Draw(canImage, new Vector2(149 + 36, 578), Color.White);
                             sb.Draw(canImage, new Vector2(149 + 72, 578), Color.White);
                         }
-                        else if (o.noOfGasCans == 2)
+                        else if (player.noOfGasCans == 2)
                         {
                             sb.Draw(canImage, new Vector2(149, 578), Color.White);
                             sb.Draw(canImage, new Vector2(149 + 36, 578), Color.White);
                         }
-                        else if (o.noOfGasCans == 1)
+                        else if (player.noOfGasCans == 1)
                         {
                             sb.Draw(canImage, new Vector2(149, 578), Color.White);
                         }
                     }
-                    else if (o.index == 3)
+                    else if (player.index == 3)
                     {
-                        sb.Draw(o.gamerPic, new Vector2(1045, 510), Color.White);
+                        sb.Draw(player.gamerPic, new Vector2(1045, 510), Color.White);
 
-                        if (o.noOfGasCans == 3)
+                        if (player.noOfGasCans == 3)
                         {
                             sb.Draw(canImage, new Vector2(1042, 578), Color.White);
                             sb.Draw(canImage, new Vector2(1042 + 36, 578), Color.White);
                             sb.Draw(canImage, new Vector2(1042 + 72, 578), Color.White);
                         }
-                        else if (o.noOfGasCans == 2)
+                        else if (player.noOfGasCans == 2)
                         {
                             sb.Draw(canImage, new Vector2(1042, 578), Color.White);
                             sb.Draw(canImage, new Vector2(1042 + 36, 578), Color.White);
                         }
-                        else if (o.noOfGasCans == 1)
+                        else if (player.noOfGasCans == 1)
                         {
                             sb.Draw(canImage, new Vector2(1042, 578), Color.White);
                         }

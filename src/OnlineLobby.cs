@@ -73,15 +73,15 @@ namespace BalloonCars
 
         public override void Update(GameTime gameTime)
         {
-            float timer = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             // The sky scrolls left at 20 pixels per second. After 64 seconds it has moved 1280
             // pixels and snaps back to 0.
-            bgPos -= timer * 20;
+            bgPos -= elapsed * 20;
 
-            // 1280 matches offset, the width of one sky tile. The second copy drawn at bgPos +
-            // offset covers the gap, so resetting here gives a seamless loop.
-            if (bgPos <= -1280)
+            // offset is the width of one sky tile. The second copy drawn at bgPos + offset covers
+            // the gap, so resetting here gives a seamless loop.
+            if (bgPos <= -offset)
             {
                 bgPos = 0;
             }
@@ -258,7 +258,7 @@ namespace BalloonCars
                     // moves forward and then back again, ending on the starting colour.
                     if (inputHandler.IsPadButtonHit(i, PadButtons.LB))
                     {
-                        if (NetworkManager.instance.GetGamerInSession(i).playerColour == 0)
+                        if (NetworkManager.instance.GetGamerInSession(i).playerColour == UsableColour.Black)
                         {
                             NetworkManager.instance.GetGamerInSession(i).playerColour = UsableColour.Pink;
                         }
@@ -332,10 +332,7 @@ namespace BalloonCars
         /// </summary>
         public void Draw(GameTime gt, SpriteBatch sb)
         {
-            sb.Draw(bgImage, new Vector2(0, 0), Color.White);
-
-            Vector2 pos1 = Vector2.Zero;
-            Vector2 pos2 = Vector2.Zero;
+            sb.Draw(bgImage, Vector2.Zero, Color.White);
 
             Vector2 ready = font.MeasureString("READY");
             Vector2 notReady = font.MeasureString("NOT READY");
@@ -476,8 +473,6 @@ namespace BalloonCars
 
             // The arena name and thumbnail are drawn even when networkSession is null. They depend
             // only on currentMap being a valid index into both lists.
-            Vector2 mode = font.MeasureString(GameManager.instance.difficulty.ToString());
-
             Vector2 map = font.MeasureString(GameManager.instance.environmentManager.environmentList[NetworkManager.instance.currentMap].Name);
 
                 sb.Draw(thumbnails[NetworkManager.instance.currentMap], new Vector2(267, 534), Color.White);
