@@ -330,9 +330,8 @@ namespace BalloonCars
                 {
                     Vector2 start = new Vector2(boundary[i].Position.X, boundary[i].Position.Z);
                     Vector2 end = new Vector2(boundary[i + 1].Position.X, boundary[i + 1].Position.Z);
-                    Vector2 vehicle = new Vector2(position.X, position.Z);
-                    Line fenceLine = new Line(start, end);
-                    if (CalculateLineCollision(start, end, vehicle))
+                    Vector2 vehiclePosition = new Vector2(position.X, position.Z);
+                    if (CalculateLineCollision(start, end, vehiclePosition))
                     {
                         DoBump();
                         break;
@@ -342,9 +341,8 @@ namespace BalloonCars
                 {
                     Vector2 start = new Vector2(boundary[i].Position.X, boundary[i].Position.Z);
                     Vector2 end = new Vector2(boundary[0].Position.X, boundary[0].Position.Z);
-                    Vector2 vehicle = new Vector2(position.X, position.Z);
-                    Line fenceLine = new Line(start, end);
-                    if (CalculateLineCollision(start, end, vehicle))
+                    Vector2 vehiclePosition = new Vector2(position.X, position.Z);
+                    if (CalculateLineCollision(start, end, vehiclePosition))
                     {
                         DoBump();
                         break;
@@ -404,10 +402,10 @@ namespace BalloonCars
                                         // This points from the other car toward this one, so each
                                         // car is pushed away from the other. If both positions are
                                         // equal, normalising gives a NaN vector.
-                                        Vector3 directionToOther = position - vehicle.position;
-                                        directionToOther.Normalize();
-                                        DoReaction(directionToOther);
-                                        vehicle.DoReaction(-directionToOther);
+                                        Vector3 directionFromOther = position - vehicle.position;
+                                        directionFromOther.Normalize();
+                                        DoReaction(directionFromOther);
+                                        vehicle.DoReaction(-directionFromOther);
                                         break;
                                     }
                                 }
@@ -434,9 +432,8 @@ namespace BalloonCars
                         foreach(ModelMesh pickMesh in pickup.model.Meshes)
                         {
                             BoundingSphere pickSphere = pickMesh.BoundingSphere;
-                            Matrix pickTransform = pickup.transforms[pickMesh.ParentBone.Index];
                             // The pickup sphere is only moved to the pickup's position, not scaled
-                            // or rotated. The pickTransform line is not used.
+                            // or rotated.
                             pickSphere = pickSphere.Transform(Matrix.CreateTranslation(pickup.position));
                             // Setting dead straight away stops other meshes of the same car from
                             // collecting the pickup twice in this pass.
@@ -480,7 +477,6 @@ namespace BalloonCars
                         foreach (ModelMesh pickMesh in pickup.model.Meshes)
                         {
                             BoundingSphere pickSphere = pickMesh.BoundingSphere;
-                            Matrix pickTransform = pickup.transforms[pickMesh.ParentBone.Index];
                             pickSphere = pickSphere.Transform(Matrix.CreateTranslation(pickup.position));
                             if (sphere.Intersects(pickSphere) && pickup.dead == false)
                             {
@@ -744,8 +740,8 @@ namespace BalloonCars
                         effect.Parameters["WorldViewProjection"].SetValue(transforms[mesh.ParentBone.Index] * view * proj);
                         effect.Parameters["World"].SetValue(transforms[mesh.ParentBone.Index]);
                         effect.Parameters["View"].SetValue(view);
-                        effect.Parameters["TargetColor"].SetValue(new Vector3((float)actualColour.R / 255.0f,
-                            (float)actualColour.G / 255.0f, (float)actualColour.B / 255.0f));
+                        effect.Parameters["TargetColor"].SetValue(new Vector3(actualColour.R / 255.0f,
+                            actualColour.G / 255.0f, actualColour.B / 255.0f));
 
                     }
                 }
@@ -768,10 +764,10 @@ namespace BalloonCars
             }
             if (dead == false)
             {
-                Matrix temp = Matrix.CreateRotationY(MathHelper.ToRadians(rotation));
+                Matrix shadowWorld = Matrix.CreateRotationY(MathHelper.ToRadians(rotation));
                 // The shadow sits just above the ground. Each player gets a slightly different
                 // height, based on index, so overlapping shadows don't z-fight.
-                temp *= Matrix.CreateTranslation(position.X, (0.05f + 0.01f*index), position.Z);
+                shadowWorld *= Matrix.CreateTranslation(position.X, (0.05f + 0.01f*index), position.Z);
                 //create a copy of the bone transforms
                 shadowModel.CopyAbsoluteBoneTransformsTo(shadowTransforms);
                 foreach (ModelMesh mesh in shadowModel.Meshes)
@@ -785,7 +781,7 @@ namespace BalloonCars
                         be.DirectionalLight0.DiffuseColor = new Vector3(1.0f, 0.9f, 0.8f);
                         be.Projection = proj;
                         be.View = view;
-                        be.World = shadowTransforms[mesh.ParentBone.Index] * temp;
+                        be.World = shadowTransforms[mesh.ParentBone.Index] * shadowWorld;
                     }
                     //Draw the model mesh
                     mesh.Draw();

@@ -209,7 +209,7 @@ namespace BalloonCars
                 }
 
                 #region Input Setup
-                Vector2 moveVector = input.GetAnalogueStick(playerIndex, PadButtons.LeftStick);
+                Vector2 leftAnalogueStick = input.GetAnalogueStick(playerIndex, PadButtons.LeftStick);
                 Vector2 rightAnalogueStick = input.GetAnalogueStick(playerIndex, PadButtons.RightStick);
                 float RT = input.GetAnalogueTriggers(playerIndex, PadButtons.RightTrigger);
                 float LT = input.GetAnalogueTriggers(playerIndex, PadButtons.LeftTrigger);
@@ -278,7 +278,7 @@ namespace BalloonCars
                 }
 
                 //Rotation
-                if (moveVector.X > 0.01f || rightAnalogueStick.X > 0.01)
+                if (leftAnalogueStick.X > 0.01f || rightAnalogueStick.X > 0.01)
                 {
                     currentCarState = CarState.TurnRight;
 
@@ -305,7 +305,7 @@ namespace BalloonCars
                         rotation -= VehicleTurnRate;
                     }
                 }
-                else if (moveVector.X < -0.01 || rightAnalogueStick.X < -0.01)
+                else if (leftAnalogueStick.X < -0.01 || rightAnalogueStick.X < -0.01)
                 {
                     currentCarState = CarState.TurnLeft;
 
@@ -409,8 +409,8 @@ namespace BalloonCars
 
         public AIState ChooseState()
         {
-            AIState tempState;
-            bool cando = false;
+            AIState chosenState;
+            bool rivalInView = false;
             foreach (Player player in GameManager.instance.playerList)
             {
                 if (player.playerIndex != this.playerIndex)
@@ -420,12 +420,12 @@ namespace BalloonCars
                     // 100 - 10 = 90 units with the defaults.
                     if(distance < aiVisionRange - hysterisisValue)
                     {
-                        cando = true;
+                        rivalInView = true;
                     }
                 }
             }
             
-            if (cando)
+            if (rivalInView)
             {
                 // A new Random is created on every call. Calls within the same clock tick share a
                 // seed, so AI karts re-choosing together may pick the same state.
@@ -436,7 +436,7 @@ namespace BalloonCars
                 // about 49.5% of the time, and evade the rest.
                 if (chance > attackEvadeRatio)
                 {
-                    tempState = AIState.Attack;
+                    chosenState = AIState.Attack;
                     float closest = aiVisionRange;
                     foreach (Player player in GameManager.instance.playerList)
                     {
@@ -453,7 +453,7 @@ namespace BalloonCars
                 }
                 else
                 {
-                    tempState = AIState.Evade;
+                    chosenState = AIState.Evade;
                     float closest = aiVisionRange;
                     foreach (Player player in GameManager.instance.playerList)
                     {
@@ -477,7 +477,7 @@ namespace BalloonCars
             {
                 // With nobody in view, the AI attacks the nearest rival within 300 - 10 = 290
                 // units. If none is that close, target keeps its previous value.
-                tempState = AIState.Attack;
+                chosenState = AIState.Attack;
                 float closest = 300f;
                 foreach (Player player in GameManager.instance.playerList)
                 {
@@ -493,7 +493,7 @@ namespace BalloonCars
                 }
             }
 
-            return tempState;
+            return chosenState;
         }
 
         public void UpdateEvade(GameTime gameTime)
@@ -508,7 +508,7 @@ namespace BalloonCars
 
                 currentCarDirection = CarDirection.Forwards;
 
-                bool cando = false;
+                bool rivalNear = false;
                 foreach (Player player in GameManager.instance.playerList)
                 {
                     if (player.playerIndex != this.playerIndex)
@@ -518,12 +518,12 @@ namespace BalloonCars
                         // and does not follow aiVisionRange.
                         if (distance < 100f - hysterisisValue)
                         {
-                            cando = true;
+                            rivalNear = true;
                         }
                     }
                 }
 
-                if (!cando)
+                if (!rivalNear)
                 {
                     currentAIState = AIState.NoState;
                 }
@@ -649,8 +649,6 @@ namespace BalloonCars
                     Vector2 p2 = new Vector2(boundary[i + 1].Position.X, boundary[i + 1].Position.Z);
                     Vector2 p3 = new Vector2(position.X, position.Z);
 
-                    Line line = new Line(p1, p2);
-
                     if (CalculateLineCollision(p1, p2, p3))
                     {
                         DoBump();
@@ -672,8 +670,6 @@ namespace BalloonCars
                     Vector2 p1 = new Vector2(boundary[i].Position.X, boundary[i].Position.Z);
                     Vector2 p2 = new Vector2(boundary[0].Position.X, boundary[0].Position.Z);
                     Vector2 p3 = new Vector2(position.X, position.Z);
-
-                    Line line = new Line(p1, p2);
 
                     if (CalculateLineCollision(p1, p2, p3))
                     {
@@ -790,7 +786,6 @@ namespace BalloonCars
                         foreach (ModelMesh pMesh in pickup.model.Meshes)
                         {
                             BoundingSphere m2BSphere = pMesh.BoundingSphere;
-                            Matrix m2WorldMat = pickup.transforms[pMesh.ParentBone.Index];
                             // Pickup spheres are only translated to the pickup position. The
                             // pickup's bone transform and scale are not applied.
                             m2BSphere = m2BSphere.Transform(Matrix.CreateTranslation(pickup.position));
@@ -864,10 +859,9 @@ namespace BalloonCars
             InputState.instance.SetRumble(this.playerIndex, 0.25f, 0.25f, 0.25f);
             isBumping = true;
 
-            Vector3 direction = new Vector3();
             // The bounce points toward the world origin, which assumes the ring is centred there.
             // A kart exactly at the origin normalizes a zero vector.
-            direction = -position;
+            Vector3 direction = -position;
             direction.Normalize();
 
             bounceVelocity.X = direction.X * 2.0f;
