@@ -135,8 +135,7 @@ namespace BalloonCars
             //If the avatar is dead they're fallen
             if (dead)
             {
-                // A fallen avatar tips 5 degrees further each frame. zRot is never reset in the
-                // code shown.
+                // A fallen avatar tips 5 degrees further each frame. zRot is never reset.
                 zRot -= 5f;
             }
         }
@@ -161,13 +160,12 @@ namespace BalloonCars
         public override void Draw(GameTime gameTime, Matrix view, Matrix proj)
         {
             
-            Vector3 target;
-            target = new Vector3();
+            Vector3 forward = new Vector3();
             // The direction the car faces, from its rotation in degrees. The avatar is moved 3.9
             // units along it.
-            target.X = (float)Math.Sin(MathHelper.ToRadians(rotation));
-            target.Z = (float)Math.Cos(MathHelper.ToRadians(rotation));
-            target.Normalize();
+            forward.X = (float)Math.Sin(MathHelper.ToRadians(rotation));
+            forward.Z = (float)Math.Cos(MathHelper.ToRadians(rotation));
+            forward.Normalize();
 
             wm = Matrix.CreateScale(scaleValue);
             if (!dead)
@@ -179,7 +177,7 @@ namespace BalloonCars
             {
                 wm *= Matrix.CreateFromYawPitchRoll(MathHelper.ToRadians(rotation + 180), MathHelper.ToRadians(zRot), 0);
             }
-            wm *= Matrix.CreateTranslation(position + (target * 3.9f));
+            wm *= Matrix.CreateTranslation(position + (forward * 3.9f));
             renderer.World = wm;
             renderer.Projection = proj;
             renderer.View = view;            
@@ -194,8 +192,7 @@ namespace BalloonCars
         }
         public void DrawMenu(Matrix view, Matrix proj)
         {                      
-            Matrix worldMenu = Matrix.Identity;
-            worldMenu = Matrix.CreateScale(0.35f);
+            Matrix worldMenu = Matrix.CreateScale(0.35f);
                         
             // Each local player index has a fixed place on the menu screen. Other indexes keep
             // only the scale.

@@ -267,10 +267,10 @@ namespace BalloonCars
         {
             // Unit forward vector for the yaw angle in degrees. For example, 0 degrees gives (0,
             // 0, 1) and 90 degrees gives (1, 0, 0).
-            Vector3 velNorm = new Vector3();
-            velNorm.X = (float)Math.Sin(MathHelper.ToRadians(rotation));
-            velNorm.Z = (float)Math.Cos(MathHelper.ToRadians(rotation));
-            velNorm.Normalize();
+            Vector3 forward = new Vector3();
+            forward.X = (float)Math.Sin(MathHelper.ToRadians(rotation));
+            forward.Z = (float)Math.Cos(MathHelper.ToRadians(rotation));
+            forward.Normalize();
 
             wm = Matrix.CreateScale(scaleValue);
 
@@ -289,7 +289,7 @@ namespace BalloonCars
             }
 
             // Position
-            wm *= Matrix.CreateTranslation(position + velNorm * 3.9f);
+            wm *= Matrix.CreateTranslation(position + forward * 3.9f);
 
             renderer.World = wm;
             renderer.Projection = proj;
@@ -316,30 +316,28 @@ namespace BalloonCars
         {
             if (renderer != null)
             {
-                Matrix wm = Matrix.Identity;
-
-                wm = Matrix.CreateScale(0.35f);
+                Matrix worldMenu = Matrix.CreateScale(0.35f);
 
                 // Picks one of four fixed screen slots for player indices 0 to 3. For any other
                 // index, including the default of -1, only the scale is applied.
                 if (index == 0)
                 {
-                    wm *= Matrix.CreateBillboard(new Vector3(1.475f, 0.225f, 0.0f), new Vector3(0, 0, -3), new Vector3(0, 1, 0), null);
+                    worldMenu *= Matrix.CreateBillboard(new Vector3(1.475f, 0.225f, 0.0f), new Vector3(0, 0, -3), new Vector3(0, 1, 0), null);
                 }
                 else if (index == 1)
                 {
-                    wm *= Matrix.CreateBillboard(new Vector3(-0.28f, 0.22f, 0.0f), new Vector3(0, 0, -3), new Vector3(0, 1, 0), null);
+                    worldMenu *= Matrix.CreateBillboard(new Vector3(-0.28f, 0.22f, 0.0f), new Vector3(0, 0, -3), new Vector3(0, 1, 0), null);
                 }
                 else if (index == 2)
                 {
-                    wm *= Matrix.CreateBillboard(new Vector3(1.475f, -0.475f, 0.0f), new Vector3(0, 0, -3), new Vector3(0, 1, 0), null);
+                    worldMenu *= Matrix.CreateBillboard(new Vector3(1.475f, -0.475f, 0.0f), new Vector3(0, 0, -3), new Vector3(0, 1, 0), null);
                 }
                 else if (index == 3)
                 {
-                    wm *= Matrix.CreateBillboard(new Vector3(-0.28f, -0.475f, 0.0f), new Vector3(0, 0, -3), new Vector3(0, 1, 0), null);
+                    worldMenu *= Matrix.CreateBillboard(new Vector3(-0.28f, -0.475f, 0.0f), new Vector3(0, 0, -3), new Vector3(0, 1, 0), null);
                 }
 
-                renderer.World = wm;
+                renderer.World = worldMenu;
                 renderer.Projection = proj;
                 renderer.View = view;
                 // The menu draws the preset animation rather than the custom clips.

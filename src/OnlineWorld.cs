@@ -70,20 +70,19 @@ namespace BalloonCars
             // center; the same array is passed to NetworkManager.UpdatePlayers as the arena
             // boundary, so it must be built before the first Update.
             pointList = new VertexPositionColor[8];
-            float i, segment;
-            float circumference = MathHelper.TwoPi;
-            segment = circumference / 8;
+            float angle, segment;
+            segment = MathHelper.TwoPi / 8;
 
             for (int j = 0; j < 8; j++)
             {
                 // Angles start at a fixed offset of 24.74 radians and step by TwoPi / 8, about
                 // 0.785 radians, so the eight points are evenly spaced round the circle.
-                i = 24.74f + j * segment; //find the angle of each point on a circle
+                angle = 24.74f + j * segment; //find the angle of each point on a circle
 
-                float xPos = (float)(center.X + radius * Math.Cos(i)); //determine x, using angle
+                float xPos = (float)(center.X + radius * Math.Cos(angle)); //determine x, using angle
                 // Z is subtracted so the points run the opposite way round from a plain cos/sin
                 // sweep in the X/Z plane.
-                float zPos = (float)(center.Z - radius * Math.Sin(i)); //determine z, using angle y
+                float zPos = (float)(center.Z - radius * Math.Sin(angle)); //determine z, using angle y
                 pointList[j].Position.X = xPos;  //assign to point
                 pointList[j].Position.Z = zPos;
                 pointList[j].Position.Y = center.Y;
@@ -108,8 +107,6 @@ namespace BalloonCars
 
         public override void Update(GameTime gameTime)
         {
-            double dtS = gameTime.ElapsedGameTime.TotalSeconds;
-
             camera.UpdateOnline(gameTime);
             particleSystem.Update(gameTime);
             // pointList holds the ring boundary that players are checked against.

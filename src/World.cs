@@ -120,20 +120,19 @@ namespace BalloonCars
         /// </summary>
         public void SetupRing()
         {
-            float curAngle, verticalStep;
-            float TWOPI = 2f * (float)Math.PI;
+            float curAngle, angleStep;
 
             // The arena boundary is an octagon with 8 vertices spaced 45 degrees apart on a radius
             // of 135 around the center.
             pointList = new VertexPositionColor[8];
 
             // Setting up the point list
-            verticalStep = (float) TWOPI / (float) (8);
+            angleStep = MathHelper.TwoPi / 8;
             for (int i = 0; i < 8; ++i)
             {
                 // The 24.74 offset is added in radians, which rotates where the octagon's vertices
                 // fall on the circle.
-                curAngle = 24.74f + (i * verticalStep);
+                curAngle = 24.74f + (i * angleStep);
                 float x = (float) (center.X + radius * Math.Cos(curAngle));
                 // Z is subtracted so that increasing angles run counter-clockwise when viewed from
                 // above.
@@ -148,7 +147,7 @@ namespace BalloonCars
             lineStripIndices = new short[9]; // we'll have 9 vertices in our list
             for (short i = 0; i < 8; ++i)
             {
-                lineStripIndices[i] = (short)i;
+                lineStripIndices[i] = i;
             }
             // The ninth index repeats vertex 0, which closes the line strip back to the first
             // point.
