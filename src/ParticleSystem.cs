@@ -51,12 +51,12 @@ namespace BalloonCars
             {
                 if (particleList[i].active == false)
                 {
-                    Vector3 _velocity = new Vector3(0);
-                    _velocity.X = (float)(r.NextDouble() * 2 - 1);
-                    _velocity.Z = (float)(r.NextDouble() * 2 - 1);
-                    _velocity.Y = (float)(r.NextDouble() * 2 - 1);
+                    Vector3 velocity = new Vector3(0);
+                    velocity.X = (float)(r.NextDouble() * 2 - 1);
+                    velocity.Z = (float)(r.NextDouble() * 2 - 1);
+                    velocity.Y = (float)(r.NextDouble() * 2 - 1);
 
-                    particleList[i].Spawn(0.5f, 0.5f, EParticleStyle.Explosion, origin, _velocity * 3, 20, 255);
+                    particleList[i].Spawn(0.5f, 0.5f, EParticleStyle.Explosion, origin, velocity * 3, 20, 255);
                     count++;
                 }
 
@@ -185,10 +185,10 @@ namespace BalloonCars
                     device.Vertices[0].SetSource(particleVertexBuffer, 0, VertexPositionColorTexture.SizeInBytes);
                     device.VertexDeclaration = particleVertexDeclaration;
 
-                    int size = particleVertexBuffer.SizeInBytes / VertexPositionColorTexture.SizeInBytes;
+                    int vertexCount = particleVertexBuffer.SizeInBytes / VertexPositionColorTexture.SizeInBytes;
                     // Three vertices per triangle; a burst of 50 particles gives 300 vertices and
                     // 100 triangles.
-                    int primitiveCount = size / 3;
+                    int primitiveCount = vertexCount / 3;
 
                     device.DrawPrimitives(PrimitiveType.TriangleList, 0, primitiveCount);
 

@@ -21,15 +21,15 @@ namespace BalloonCars
 
         public Microsoft.Xna.Framework.Graphics.Model model;
 
-        public Microsoft.Xna.Framework.Graphics.Model model2;
+        public Microsoft.Xna.Framework.Graphics.Model speedBoostModel;
 
         public Microsoft.Xna.Framework.Graphics.Model shadow;
 
         public Microsoft.Xna.Framework.Matrix[] transforms;
 
-        public Microsoft.Xna.Framework.Matrix[] transforms2;
+        public Microsoft.Xna.Framework.Matrix[] speedBoostTransforms;
 
-        public Microsoft.Xna.Framework.Matrix[] shadowTrans;
+        public Microsoft.Xna.Framework.Matrix[] shadowTransforms;
 
 
         public Pickup(PickupType type)
@@ -53,11 +53,11 @@ namespace BalloonCars
         public override void Initialise(ContentManager content)
         {
             model = content.Load<Microsoft.Xna.Framework.Graphics.Model>("Models/GasCan");
-            model2 = content.Load<Microsoft.Xna.Framework.Graphics.Model>("Models/Speed");
+            speedBoostModel = content.Load<Microsoft.Xna.Framework.Graphics.Model>("Models/Speed");
             shadow = content.Load<Microsoft.Xna.Framework.Graphics.Model>("Models/PickupShadow");
             transforms = new Matrix[model.Bones.Count];
-            transforms2 = new Matrix[model2.Bones.Count];
-            shadowTrans = new Matrix[shadow.Bones.Count];
+            speedBoostTransforms = new Matrix[speedBoostModel.Bones.Count];
+            shadowTransforms = new Matrix[shadow.Bones.Count];
             base.Initialise(content);
         }
 
@@ -102,7 +102,7 @@ namespace BalloonCars
             Matrix world = Matrix.CreateRotationY(MathHelper.ToRadians(rotation));
             // The shadow stays on the ground at Y = 0.1 under the pickup, whatever its height.
             world *= Matrix.CreateTranslation(position.X, 0.1f, position.Z);
-            shadow.CopyAbsoluteBoneTransformsTo(shadowTrans);
+            shadow.CopyAbsoluteBoneTransformsTo(shadowTransforms);
             foreach (ModelMesh modelMesh in shadow.Meshes)
             {
                 // Every mesh effect is cast to BasicEffect, so the models must keep their default
@@ -114,11 +114,11 @@ namespace BalloonCars
                     basicEffect.DirectionalLight0.DiffuseColor = new Vector3(1f, 0.9f, 0.8f);
                     basicEffect.Projection = proj;
                     basicEffect.View = view;
-                    basicEffect.World = shadowTrans[modelMesh.ParentBone.Index] * world;
+                    basicEffect.World = shadowTransforms[modelMesh.ParentBone.Index] * world;
                 }
                 modelMesh.Draw();
             }
-            // GasCan draws model, and every other type draws model2.
+            // GasCan draws model, and every other type draws speedBoostModel.
             if (pickupType == PickupType.GasCan)
             {
                 world = Matrix.CreateRotationY(MathHelper.ToRadians(rotation));
@@ -141,8 +141,8 @@ namespace BalloonCars
             {
                 world = Matrix.CreateRotationY(MathHelper.ToRadians(rotation));
                 world *= Matrix.CreateTranslation(position.X, position.Y, position.Z);
-                model2.CopyAbsoluteBoneTransformsTo(transforms2);
-                foreach (ModelMesh modelMesh in model2.Meshes)
+                speedBoostModel.CopyAbsoluteBoneTransformsTo(speedBoostTransforms);
+                foreach (ModelMesh modelMesh in speedBoostModel.Meshes)
                 {
                     foreach (BasicEffect basicEffect in modelMesh.Effects)
                     {
@@ -150,7 +150,7 @@ namespace BalloonCars
                         basicEffect.DirectionalLight0.DiffuseColor = new Vector3(1f, 0.9f, 0.8f);
                         basicEffect.Projection = proj;
                         basicEffect.View = view;
-                        basicEffect.World = transforms2[modelMesh.ParentBone.Index] * world;
+                        basicEffect.World = speedBoostTransforms[modelMesh.ParentBone.Index] * world;
                     }
                     modelMesh.Draw();
                 }

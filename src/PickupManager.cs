@@ -48,18 +48,17 @@ namespace BalloonCars
         }
 
         /// <summary>
-        /// num in 0..199 gives a gas can for 101..199, which is 99 of 200 values, and speed boost
+        /// roll in 0..199 gives a gas can for 101..199, which is 99 of 200 values, and speed boost
         /// otherwise. X and Z fall in -50..49, and the drop starts at Y = 200. When no slot is
         /// free, the roll is discarded. The reused slot keeps its current direction, and only Reset
         /// sets it back to 2.
         /// </summary>
         public void SpawnPickup()
         {
-            int num = rand.Next(200);
-            int num2 = rand.Next(100) - 50;
-            int num3 = 200;
-            int num4 = rand.Next(100) - 50;
-            Vector3 vector = new Vector3((float)num2, (float)num3, (float)num4);
+            int roll = rand.Next(200);
+            int x = rand.Next(100) - 50;
+            int y = 200;
+            int z = rand.Next(100) - 50;
             Pickup pickup = null;
             foreach (Pickup current in pickupList)
             {
@@ -71,16 +70,16 @@ namespace BalloonCars
             }
             if (pickup != null)
             {
-                if (num > 100)
+                if (roll > 100)
                 {
                     pickup.SetPickupType(PickupType.GasCan);
-                    pickup.position = new Vector3((float)num2, (float)num3, (float)num4);
+                    pickup.position = new Vector3(x, y, z);
                     pickup.dead = false;
                 }
                 else
                 {
                     pickup.SetPickupType(PickupType.SpeedBoost);
-                    pickup.position = new Vector3((float)num2, (float)num3, (float)num4);
+                    pickup.position = new Vector3(x, y, z);
                     pickup.dead = false;
                 }
             }
@@ -92,11 +91,11 @@ namespace BalloonCars
         /// </summary>
         public void SpawnPickupOnline(out int type, out Vector3 pos)
         {
-            int num = rand.Next(200);
-            int num2 = rand.Next(100) - 50;
-            int num3 = 200;
-            int num4 = rand.Next(100) - 50;
-            pos = new Vector3((float)num2, (float)num3, (float)num4);
+            int roll = rand.Next(200);
+            int x = rand.Next(100) - 50;
+            int y = 200;
+            int z = rand.Next(100) - 50;
+            pos = new Vector3(x, y, z);
             Pickup pickup = null;
             type = -1;
             foreach (Pickup current in pickupList)
@@ -109,7 +108,7 @@ namespace BalloonCars
             }
             if (pickup != null)
             {
-                if (num > 100)
+                if (roll > 100)
                 {
                     pickup.SetPickupType(PickupType.GasCan);
                     pickup.position = pos;
