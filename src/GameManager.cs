@@ -405,38 +405,38 @@ namespace BalloonCars
         }
 
         //Pickup methods.
-        public void HitSpeedPickup(PlayerIndex i)
+        public void HitSpeedPickup(PlayerIndex index)
         {
             // The speed boost is multiplied in only when the player is not already speeding, so
             // picking up another one while boosted just restarts speedTimer and does not stack.
             // Computer players have their aiMoveSpeed raised and humans their moveSpeed.
-            if (GetPlayer(i).isAIControlled)
+            if (GetPlayer(index).isAIControlled)
             {
-                if (!GetPlayer(i).isSpeeding)
+                if (!GetPlayer(index).isSpeeding)
                 {
-                    GetPlayer(i).vehicle.aiMoveSpeed *= 1.5f;
+                    GetPlayer(index).vehicle.aiMoveSpeed *= 1.5f;
                 }
             }
             else
             {
-                if (!GetPlayer(i).isSpeeding)
+                if (!GetPlayer(index).isSpeeding)
                 {
-                    GetPlayer(i).vehicle.moveSpeed *= 1.5f;
+                    GetPlayer(index).vehicle.moveSpeed *= 1.5f;
                 }
             }
 
-            GetPlayer(i).speedTimer = 0;
-            GetPlayer(i).isSpeeding = true;
+            GetPlayer(index).speedTimer = 0;
+            GetPlayer(index).isSpeeding = true;
         }
 
-        public void HitGasPickup(PlayerIndex i)
+        public void HitGasPickup(PlayerIndex index)
         {
             // A player can hold at most 3 cans. Any pickup beyond that is ignored, and both can
             // counts are kept equal.
-            if (GetPlayer(i).noOfGasCans < 3)
+            if (GetPlayer(index).noOfGasCans < 3)
             {
-                GetPlayer(i).noOfGasCans += 1;
-                GetPlayer(i).vehicle.noOfCans += 1;
+                GetPlayer(index).noOfGasCans += 1;
+                GetPlayer(index).vehicle.noOfCans += 1;
             }
         }
 
@@ -702,25 +702,24 @@ namespace BalloonCars
             {
                 sb.Draw(hudImage, Vector2.Zero, Color.White);
 
-                // Despite the names, seconds holds whole minutes and miliseconds holds leftover
-                // seconds. Example: roundTimer 75.4 becomes 1 and 15, shown as "1:15"; 65 shows as
-                // "1:05" because of the padded zero.
-                int seconds = (int)roundTimer / 60;
-                int miliseconds = (int)roundTimer % 60;
+                // Example: roundTimer 75.4 becomes 1 minute and 15 seconds, shown as "1:15"; 65
+                // shows as "1:05" because of the padded zero.
+                int minutes = (int)roundTimer / 60;
+                int seconds = (int)roundTimer % 60;
 
-                string extraChar = miliseconds.ToString();
-                if (miliseconds < 10)
+                string secondsText = seconds.ToString();
+                if (seconds < 10)
                 {
-                    extraChar = "0" + miliseconds.ToString();
+                    secondsText = "0" + seconds.ToString();
                 }
 
                 Vector2 timerPos = new Vector2(640, 127);
-                Vector2 measure = font.MeasureString(seconds.ToString() + ":" + extraChar);
+                Vector2 measure = font.MeasureString(minutes.ToString() + ":" + secondsText);
 
                 // Every HUD text is drawn twice, first in black shifted by 2 pixels and then in
                 // white, to give it a drop shadow.
-                sb.DrawString(font, seconds.ToString() + ":" + extraChar, timerPos - (measure / 2) + new Vector2(2, 2), Color.Black);
-                sb.DrawString(font, seconds.ToString() + ":" + extraChar, timerPos - (measure / 2), Color.White);
+                sb.DrawString(font, minutes.ToString() + ":" + secondsText, timerPos - (measure / 2) + new Vector2(2, 2), Color.Black);
+                sb.DrawString(font, minutes.ToString() + ":" + secondsText, timerPos - (measure / 2), Color.White);
             
                 if (suddenDeath)
                 {

@@ -56,8 +56,7 @@ namespace BalloonCars
 
             // This zero-length request finishes on the first update. Before that it keeps the list
             // non-empty, so every eligible pad is sent zero vibration once at startup.
-            Rumble r = new Rumble(PlayerIndex.One, 0, 0, 0);
-            rumbles.Add(r);
+            rumbles.Add(new Rumble(PlayerIndex.One, 0, 0, 0));
         }
 
         /// <summary>
@@ -189,8 +188,7 @@ namespace BalloonCars
         /// </summary>
         public void SetRumble(PlayerIndex playerIndex, float duration, float leftMotor, float rightMotor)
         {
-            Rumble r = new Rumble(playerIndex, duration, leftMotor, rightMotor);
-            rumbles.Add(r);
+            rumbles.Add(new Rumble(playerIndex, duration, leftMotor, rightMotor));
         }     
 
         /// <summary>

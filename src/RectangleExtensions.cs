@@ -41,7 +41,7 @@ namespace BalloonCars
         public static Vector2 GetBottomCenter(this Rectangle rect)
         {
             // Uses float division so odd widths keep the half pixel.
-            return new Vector2(rect.X + rect.Width / 2.0f, (float)rect.Bottom);
+            return new Vector2(rect.X + rect.Width / 2.0f, rect.Bottom);
         }
     }
 
