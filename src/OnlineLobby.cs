@@ -332,7 +332,7 @@ namespace BalloonCars
         /// </summary>
         public void Draw(GameTime gt, SpriteBatch sb)
         {
-            sb.Draw(bgImage, Vector2.Zero, Color.White);
+            sb.Draw(bgImage, new Vector2(0, 0), Color.White);
 
             Vector2 ready = font.MeasureString("READY");
             Vector2 notReady = font.MeasureString("NOT READY");
