@@ -30,13 +30,13 @@ namespace BalloonCars
         /// </summary>
         public void LoadEnvironment(string environmentName)
         {
-            GameManager.instance.environmentManager.environmentList.ForEach(delegate(EnvironmentDetails i)
+            GameManager.instance.environmentManager.environmentList.ForEach(delegate(EnvironmentDetails details)
             {
-                if (i.Name == environmentName)
+                if (details.Name == environmentName)
                 {
-                    i.Models.ForEach(delegate(string m)
+                    details.Models.ForEach(delegate(string modelName)
                     {
-                        worldModels.Add(Content.Load<Model>((string)m));
+                        worldModels.Add(Content.Load<Model>(modelName));
                     });
                 }
             });
@@ -58,9 +58,9 @@ namespace BalloonCars
                     // of each mesh, or the cast gives null and this line throws. One texture is
                     // stored per mesh, in model and mesh order.
                     worldTextures.Add((modelMesh.MeshParts[0].Effect as BasicEffect).Texture);
-                    foreach (ModelMeshPart modelParts in modelMesh.MeshParts)
+                    foreach (ModelMeshPart meshPart in modelMesh.MeshParts)
                     {
-                        modelParts.Effect = effect;
+                        meshPart.Effect = effect;
                     }
                 }
                 worldModels.Add(model);
@@ -149,14 +149,14 @@ namespace BalloonCars
             // children are read, and others are ignored. If a Name or Texture holds several text
             // nodes, the last one wins. Every element under Models adds its text as a content
             // path.
-            foreach (XmlElement item in xmlDocument.DocumentElement)
+            foreach (XmlElement environmentElement in xmlDocument.DocumentElement)
             {
                 EnvironmentDetails environmentDetails = new EnvironmentDetails();
-                foreach (XmlElement item2 in item.ChildNodes)
+                foreach (XmlElement detailElement in environmentElement.ChildNodes)
                 {
-                    if (item2.Name == "Name")
+                    if (detailElement.Name == "Name")
                     {
-                        foreach (XmlNode childNode in item2.ChildNodes)
+                        foreach (XmlNode childNode in detailElement.ChildNodes)
                         {
                             if (childNode.NodeType == XmlNodeType.Text)
                             {
@@ -164,25 +164,25 @@ namespace BalloonCars
                             }
                         }
                     }
-                    else if (item2.Name == "Texture")
+                    else if (detailElement.Name == "Texture")
                     {
-                        foreach (XmlNode childNode2 in item2.ChildNodes)
+                        foreach (XmlNode childNode in detailElement.ChildNodes)
                         {
-                            if (childNode2.NodeType == XmlNodeType.Text)
+                            if (childNode.NodeType == XmlNodeType.Text)
                             {
-                                environmentDetails.Texture = childNode2.Value;
+                                environmentDetails.Texture = childNode.Value;
                             }
                         }
                     }
-                    else if (item2.Name == "Models")
+                    else if (detailElement.Name == "Models")
                     {
-                        foreach (XmlElement item3 in item2.ChildNodes)
+                        foreach (XmlElement modelElement in detailElement.ChildNodes)
                         {
-                            foreach (XmlNode childNode3 in item3.ChildNodes)
+                            foreach (XmlNode childNode in modelElement.ChildNodes)
                             {
-                                if (childNode3.NodeType == XmlNodeType.Text)
+                                if (childNode.NodeType == XmlNodeType.Text)
                                 {
-                                    environmentDetails.Models.Add(childNode3.Value);
+                                    environmentDetails.Models.Add(childNode.Value);
                                 }
                             }
                         }

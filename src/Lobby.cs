@@ -72,7 +72,7 @@ namespace BalloonCars
         /// </summary>
         public int currentArena = 0;
 
-        // SoundCue instances
+        // Cue instances
         private Cue menuMove;
         private Cue menuSelect;
 
@@ -570,7 +570,6 @@ namespace BalloonCars
 
             // general strings that are drawn within backdrop only
             Vector2 leader = font.MeasureString("Lobby Leader");
-            Vector2 gamertag = font.MeasureString("Gamertag:");
             Vector2 pCol = font.MeasureString("Player Colour:");
 
             ready = font.MeasureString("READY");

@@ -171,12 +171,12 @@ namespace BalloonCars
         {
             // Elapsed seconds make the scroll speed independent of frame rate: 20 px per second,
             // so one full 1280 px tile takes 64 seconds.
-            float f = (float)gameTime.ElapsedGameTime.TotalSeconds;
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
-            bgPos -= f * 20.0f;
+            bgPos -= elapsed * 20.0f;
             // Snapping to 0 rather than adding 1280 drops any overshoot below -1280. At 20 px/s
             // that is a fraction of a pixel per wrap.
-            if (bgPos <= -1280)
+            if (bgPos <= -offset)
             {
                 bgPos = 0;
             }
@@ -273,9 +273,7 @@ namespace BalloonCars
                         {
                             if (!GameManager.instance.isInTrialMode)
                             {
-                                // Comparing with 0 assumes the first EMenuItems value, SetupGame,
-                                // is 0.
-                                if (currentSelection != 0)
+                                if (currentSelection != EMenuItems.SetupGame)
                                 {
                                     currentSelection--;
                                     menuMove = SoundManager.instance.PlaySound("MenuMove");
@@ -315,7 +313,7 @@ namespace BalloonCars
                     {
                         if (!prevMoveUp)
                         {
-                            if (htpSelection != 0)
+                            if (htpSelection != HTPItems.Controls)
                             {
                                 htpSelection--;
                                 menuMove = SoundManager.instance.PlaySound("MenuMove");
@@ -350,7 +348,7 @@ namespace BalloonCars
                     {
                         if (!prevMoveUp)
                         {
-                            if (onlineSelection != 0)
+                            if (onlineSelection != OnlineItems.HostGame)
                             {
                                 onlineSelection--;
                                 menuMove = SoundManager.instance.PlaySound("MenuMove");

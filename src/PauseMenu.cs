@@ -98,8 +98,7 @@ namespace BalloonCars
             }
             else if (moveUp && !prevMoveUp)
             {
-                // Compares with zero, so Resume must stay the first enum value.
-                if (currentSelection != 0)
+                if (currentSelection != EPauseMenuItems.Resume)
                 {
                     currentSelection--;
                     menuMove = SoundManager.instance.PlaySound("MenuMove");
