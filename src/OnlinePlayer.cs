@@ -114,11 +114,11 @@ namespace BalloonCars
             vehicle.DoCanExplosion();
         }
         //Updates this player on the local player's machine
-        public void UpdateOnline(GameTime gameTime, PlayerIndex player)
+        public void UpdateOnline(GameTime gameTime, PlayerIndex playerIndex)
         {
             // Moves the car and avatar first. The speed timer below then runs even after the
             // player is out.
-            UpdateManual(gameTime, player);
+            UpdateManual(gameTime, playerIndex);
 
             if (isSpeeding)
             {
@@ -210,7 +210,7 @@ namespace BalloonCars
             }
         }
         //So called because update handles this character directly rather than via the network
-        public void UpdateManual(GameTime gameTime, PlayerIndex player)
+        public void UpdateManual(GameTime gameTime, PlayerIndex playerIndex)
         {
             //If player is out, don't bother
             if (!playerOut)
@@ -220,7 +220,7 @@ namespace BalloonCars
                     if (!vehicle.dead)
                     {
                         // Only the local player drives the car from controller input.
-                        vehicle.UpdateOnline(gameTime, player);
+                        vehicle.UpdateOnline(gameTime, playerIndex);
                         avatar.SetPosRot(vehicle.Position(), vehicle.Rotation(), vehicle.dead);
                         avatar.Update(gameTime);
                         
