@@ -789,15 +789,4 @@ namespace BalloonCars
             }
         }
     }
-    public class Line
-    {
-        public Vector2 StartPos;
-        public Vector2 EndPos;
-
-        public Line(Vector2 start, Vector2 end)
-        {
-            StartPos = start;
-            EndPos = end;
-        }
-    }
 }
