@@ -215,9 +215,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         /// <summary>For tests: the open message box's title, or null.</summary>
         public static string MessageBoxTitle { get; private set; }
 
-        /// <summary>For tests: the open message box's text, or null.</summary>
-        public static string MessageBoxText { get; private set; }
-
         /// <summary>For tests: the game is bought, so IsTrialMode is false.</summary>
         public static void SetBought() { bought = true; }
 
@@ -236,7 +233,6 @@ namespace Microsoft.Xna.Framework.GamerServices
         {
             Open(player);
             MessageBoxTitle = title;
-            MessageBoxText = text;
             messageBox = new GuideResult(state);
             Guide.callback = callback;
             return messageBox;
@@ -293,7 +289,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             messageBox = null;
             callback = null;
             MessageBoxTitle = null;
-            MessageBoxText = null;
             if (result != null)
             {
                 result.Complete();
@@ -311,7 +306,6 @@ namespace Microsoft.Xna.Framework.GamerServices
             messageBox = null;
             callback = null;
             MessageBoxTitle = null;
-            MessageBoxText = null;
             Array.Clear(aWasPressed, 0, aWasPressed.Length);
         }
     }
